@@ -20,13 +20,6 @@ namespace AppYlfn
     public partial class YlfnBusiness
     {
         /// <summary>
-        /// 转义SQL字符串中的单引号
-        /// </summary>
-        private static string EscapeSqlLiteral(string value)
-        {
-            return value == null ? null : value.Replace("'", "''");
-        }
-        /// <summary>
         /// 随访
         /// </summary>
         /// <returns></returns>
@@ -38,7 +31,7 @@ namespace AppYlfn
             bool isInsert = false;//是否修改孕情库记录
             try
             {
-                if (dbll.bLoginCzy.AppCheckOperator(Operator, "sj_ylfn_jbzl", "edit", out strCode, out strMsg))
+                if (dbll.bLoginCzy.AppCheckOperator(Operator, "sj_ylfn_jbzl", "edit", ref strCode, ref strMsg))
                 {
                     bool flag = Verification();
                     if (flag)
@@ -239,7 +232,7 @@ namespace AppYlfn
         {
             try
             {
-                if (dbll.bLoginCzy.AppCheckOperator(Operator, "sj_ylfn_jbzl", "delete", out strCode, out strMsg))
+                if (dbll.bLoginCzy.AppCheckOperator(Operator, "sj_ylfn_jbzl", "delete", ref strCode, ref strMsg))
                 {
                     string yhId = Operator.yhid;
                     if (string.IsNullOrEmpty(yhId))
@@ -282,7 +275,7 @@ namespace AppYlfn
         {
             try
             {
-                if (dbll.bLoginCzy.AppCheckOperator(Operator, "sj_ylfn_jbzl", "browse", out strCode, out strMsg))
+                if (dbll.bLoginCzy.AppCheckOperator(Operator, "sj_ylfn_jbzl", "browse", ref strCode, ref strMsg))
                 {
                     string filter = " and dybid='" + EscapeSqlLiteral(request["daid"]) + "'";
                     string yhId = Operator.yhid;
@@ -324,7 +317,7 @@ namespace AppYlfn
         {
             try
             {
-                if (dbll.bLoginCzy.AppCheckOperator(Operator, "sj_ylfn_jbzl", "browse", out strCode, out strMsg))
+                if (dbll.bLoginCzy.AppCheckOperator(Operator, "sj_ylfn_jbzl", "browse", ref strCode, ref strMsg))
                 {
                     string filter = string.Empty;
                     string yhId = Operator.yhid;
