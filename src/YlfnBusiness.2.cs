@@ -398,7 +398,7 @@ namespace AppYlfn
                     }
                     grModel.jtzz_arrdqid = arrdqid;
                     zdsql.Add(bSjylfnjbzl.UpdateSql(model));
-                    zdsql.Add(bSjfybjzdjl.UpdateSql(zdjl));
+                    zdsql.Add(bSjfybjzdjl.AddSql(zdjl));
                     zdsql.Add(bSjfybjgrxx.UpdateSql(grModel));
                     JDBGeneral.DbHelper.ExecuteSqlTran(zdsql);
 
@@ -519,7 +519,7 @@ namespace AppYlfn
                         grModel.jtzz_arrdqid = dqid;
 
                         list.Add(bSjylfnjbzl.UpdateSql(model));
-                        list.Add(bSjfybjzdjl.UpdateSql(zdjl));
+                        list.Add(bSjfybjzdjl.AddSql(zdjl));
                         list.Add(bSjfybjgrxx.UpdateSql(grModel));
 
                         listRz.Add(bRzsjylfnjbzl.WrieteRzSql(model, Operator, "edit", "更新育龄妇女档案"));
@@ -750,6 +750,7 @@ namespace AppYlfn
                         ydmodel.zt = 0;
                         ydmodel.last_modified = DateTime.Now;
 
+                        listsql.Add(bSjfybjzdjl.UpdateSql(zdjl));
                         listsql.Add(bSjfybjtzxx.AddSql(tzxx));
                         listsql.Add(bSjfybjtzxxyd.AddSql(ydmodel));
 
