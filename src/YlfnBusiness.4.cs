@@ -541,6 +541,7 @@ namespace AppYlfn
                                 tz.dwid = dwid;
                                 tz.last_modified = DateTime.Now;
                                 listExsql.Add(dbll.bSjfybjyytz.UpdateSql(tz));
+                                isupdate = true;
                             }
                         }
 
@@ -587,9 +588,9 @@ namespace AppYlfn
                             }
                         }
 
-                        // With photos, everything queued in listExsql, including the follow-up
-                        // update, runs as one transaction. Without photos, only the follow-up
-                        // record is saved directly.
+                        // With photos or a notice, everything queued in listExsql, including the
+                        // follow-up update, runs as one transaction. Without them, only the
+                        // follow-up record is saved directly.
                         if (isupdate)
                         {
                             if (yqsf != null)

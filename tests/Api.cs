@@ -6,6 +6,10 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Web;
+using Xunit;
+
+// One test at a time: numbering (yqbh) and the lists read what other tests write.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Ylfn.Tests
 {
@@ -50,6 +54,16 @@ namespace Ylfn.Tests
         public static string NewSfzhm()
         {
             return "440106199001" + Interlocked.Increment(ref seq).ToString("D6");
+        }
+
+        /// <summary>A pregnancy screening of a new woman (or, given grid and ar_grid, of one who has a person record); returns its yqid.</summary>
+        public static string AddScreening(string sfzhm, string mcyj, params string[] more)
+        {
+            string[] kv = { "xm", "赵敏", "lxdh", "13700000000", "sfz_hm", sfzhm, "gj", "中国", "mz", "汉族", "whcd", "高中", "csrq", "1995-03-01",
+                "hkdz_arrdqid", "440000,440100,440106", "jtzz_arrdqid", "440000,440100,440106", "mcyj", mcyj, "ycq", DateTime.Today.AddDays(180).ToString("yyyy-MM-dd"),
+                "djfs", "上门", "gwyq", "false", "hyjh", "计划内", "yc", "1", "cc", "0", "yxjdyyid", "4401060001" };
+            Call("AddYqsc", kv.Concat(more).ToArray());
+            return (string)Scalar("select yqid from dbo.vw_yqgl_jbzl_cx where sfz_hm=@p0", sfzhm);
         }
 
         /// <summary>A woman's record with the fields that AddYlfnJbzl requires; returns its daid.</summary>
