@@ -465,6 +465,7 @@ namespace AppYlfn
                         else
                         {
                             bSjylfnsfb.Add(sfb);
+                            bSjfybjyytz.Add(yytz);
                             Task t3 = new Task(() =>
                             {
                                 try
@@ -545,6 +546,28 @@ namespace AppYlfn
                     List<sj_ylfn_jbzl> listModel = new List<sj_ylfn_jbzl>();
                     ArrayList listRz = new ArrayList();
                     JArray lyqid = JArray.Parse(strParams);
+                    foreach (JToken jt in lyqid)
+                    {
+                        sj_ylfn_sfb sfb = new sj_ylfn_sfb();
+                        sfb.yhid = Operator.yhid;
+                        sfb.sjid = JImportData.GetTableid(sfb.yhid);
+                        sfb.dyb = "sj_ylfn_jbzl";
+                        sfb.dybid = jt["daid"].ToString();
+                        sfb.sfrq = request["sfrq"] == null ? sfb.sfrq : JString.GMTToLocal(request["sfrq"]);
+                        sfb.yyrq = request["yyrq"] == null ? sfb.yyrq : JString.GMTToLocal(request["yyrq"]);
+                        sfb.sffs = request["sffs"];
+                        sfb.sfsm = request["sfsm"];
+                        sfb.sfyyid = Operator.dwid;
+                        sfb.sfyy = Operator.dwmc;
+                        sfb.sfysid = request["sfysid"];
+                        sfb.sfys = bDmxtgldwrydm.GetModel(Operator.yhid, sfb.sfysid).xm;
+                        sfb.dwid = Operator.dwid;
+                        sfb.zt = (byte)0;
+                        sfb.last_modified = System.DateTime.Now;
+                        strSqls.Add(bSjylfnsfb.AddSql(sfb));
+                        listRz.Add(bRzsjylfnsfb.WrieteRzSql(sfb, Operator, czfs, "新增成功"));
+                    }
+                    DbHelper.ExecuteSqlTran(strSqls);
                     strMsg = "批量随访成功";
                     strCode = StatusCode._200;
                     Task t2 = new Task(() =>

@@ -138,7 +138,7 @@ namespace AppYlfn
                         }
                         List<sj_wz_ff> listFf = dbll.bSjwzff.GetModelFilter(Operator.yhid, "and dybid='" + sfbmodel.sjid + "'");
                         bool flagwzff = false;
-                        if (listFf.Count < 0)
+                        if (listFf.Count == 0)
                         {
                             flagwzff = request["wzff"] != null && Convert.ToBoolean(request["wzff"]);
                             if (flagwzff)
