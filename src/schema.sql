@@ -381,3 +381,65 @@ create view dbo.vw_yqgl_sfb_cx as
     select sfb.*, yqgl.grid, yqgl.yqbh, yqgl.xm, yqgl.lxdh, grxx.sfz_hm, grxx.csrq, grxx.hkdz_dqid, grxx.hkdz_dqfhmc, grxx.jtzz_dqid, grxx.jtzz_dqfhmc
     from dbo.sj_yqgl_sfb sfb inner join dbo.sj_yqgl_jbzl yqgl on yqgl.yqid = sfb.dybid inner join dbo.sj_fybj_grxx grxx on grxx.grid = yqgl.grid
     where sfb.zt = 0 and yqgl.zt = 0;
+
+-- The statistics procedures (the DbHelper stand-in turns "exec name 'a',.." into a call). Dates come
+-- as 'yyyy-MM-dd' text; an empty one leaves that end of the period open.
+create function dbo.in_period(d timestamp, p_start text, p_end text) returns boolean language sql immutable as $$
+    select d >= coalesce(nullif(p_start, '')::date, '-infinity') and d < coalesce(nullif(p_end, '')::date + 1, 'infinity') $$;
+
+-- 育龄妇女统计: records made (jds) and closed (jas) in the period, of the area whose full name starts
+-- with p_dqfhmc (household address when p_dz is 'hkd', else current address); a row per unit, or per
+-- area when p_type is 'dq'.
+create function dbo.proc_ylfn_tjfx(p_type text, p_start text, p_end text, p_dqfhmc text, p_dz text)
+returns table (mc text, jds integer, jas integer) language sql stable as $$
+    select case when p_type = 'dq' then dz else gldwmc end,
+        count(*) filter (where dbo.in_period(glrq, p_start, p_end))::integer,
+        count(*) filter (where ja = 1 and dbo.in_period(ja_rq, p_start, p_end))::integer
+    from (select v.*, case when p_dz = 'hkd' then v.hkdz_dqfhmc else v.jtzz_dqfhmc end dz from dbo.vw_ylfn_jbzl_cx v) v
+    where dz like p_dqfhmc || '%'
+    group by 1 order by 1 $$;
+
+-- 孕情筛查统计: screenings registered (djs) and stopped (zzs) in the period, as proc_ylfn_tjfx.
+create function dbo.proc_yqsc_tjfx(p_type text, p_start text, p_end text, p_dqfhmc text, p_dz text)
+returns table (mc text, djs integer, zzs integer) language sql stable as $$
+    select case when p_type = 'dq' then dz else djjgmc end,
+        count(*) filter (where dbo.in_period(djrq, p_start, p_end))::integer,
+        count(*) filter (where gl_zz = 1 and dbo.in_period(gl_zzrq, p_start, p_end))::integer
+    from (select v.*, case when p_dz = 'hkd' then v.hkdz_dqfhmc else v.jtzz_dqfhmc end dz from dbo.vw_yqgl_jbzl_cx v) v
+    where dz like p_dqfhmc || '%'
+    group by 1 order by 1 $$;
+
+-- 首页: the records of the current address under area prefix p_dqid, or of unit p_jgid, made in the
+-- period; mode sjfx: per month, made (jds) and closed (jas); nl: one row, by age band; dq: per
+-- area, made (jdrs); tzxxmsgdata and tzxxtipsdata: the unread notices (msg, tips) addressed to p_ryid.
+-- Each mode fills its own columns and leaves the others null.
+create function dbo.proc_ylfn_zx_data(p_mode text, p_start text, p_end text, p_ryid text, p_dqid text, p_jgid text)
+returns table (month text, jds integer, jas integer, nl_15_rs integer, nl_18_rs integer, nl_20_rs integer, nl_30_rs integer,
+    nl_40_rs integer, nl_45_rs integer, nl_50_rs integer, dq text, jdrs integer,
+    tzid text, xxlx text, xxtitle text, xxlr text, fsdwmc text, fsryxm text, fsrq timestamp, dybid text)
+language sql stable as $$
+    with r as (select v.*, coalesce(date_part('year', age(localtimestamp, v.csrq))::integer, v.dqnl) nl from dbo.vw_ylfn_jbzl_cx v
+        where v.jtzz_dqid like p_dqid || '%' and (p_jgid = '' or v.gldwid = p_jgid)),
+    m as (select to_char(glrq, 'YYYY-MM') as month, 1 as jd, 0 as ja from r where dbo.in_period(glrq, p_start, p_end)
+        union all select to_char(ja_rq, 'YYYY-MM'), 0, 1 from r where ja = 1 and dbo.in_period(ja_rq, p_start, p_end))
+    select month, sum(jd)::integer, sum(ja)::integer, null::integer, null::integer, null::integer, null::integer, null::integer,
+        null::integer, null::integer, null::text, null::integer, null::text, null::text, null::text, null::text, null::text,
+        null::text, null::timestamp, null::text from m where p_mode = 'sjfx' group by month
+    union all
+    select null, null, null, count(*) filter (where nl between 15 and 17)::integer, count(*) filter (where nl between 18 and 19)::integer,
+        count(*) filter (where nl between 20 and 29)::integer, count(*) filter (where nl between 30 and 39)::integer,
+        count(*) filter (where nl between 40 and 44)::integer, count(*) filter (where nl between 45 and 49)::integer,
+        count(*) filter (where nl between 50 and 64)::integer, null, null, null, null, null, null, null, null, null, null
+    from r where dbo.in_period(glrq, p_start, p_end) having p_mode = 'nl'
+    union all
+    select null, null, null, null, null, null, null, null, null, null, coalesce(dq.dqmc, r.jtzz_dqfhmc), count(*)::integer,
+        null, null, null, null, null, null, null, null
+    from r left join dbo.dm_xtgl_xzdq dq on dq.dqid = r.jtzz_dqid where p_mode = 'dq' and dbo.in_period(glrq, p_start, p_end)
+    group by coalesce(dq.dqmc, r.jtzz_dqfhmc)
+    union all
+    select null, null, null, null, null, null, null, null, null, null, null, null,
+        t.tzid, t.xxlx, t.xxtitle, t.xxlr, t.fsdwmc, t.fsryxm, t.fsrq, t.dybid
+    from dbo.sj_fybj_tzxx t inner join dbo.sj_fybj_tzxx_yd yd on yd.tzid = t.tzid
+    where p_mode in ('tzxxmsgdata', 'tzxxtipsdata') and t.xxlx = substr(p_mode, 5, length(p_mode) - 8)
+        and yd.ryid = p_ryid and yd.yd = 0 and yd.zt = 0 and t.zt = 0
+    order by 1, 11, 19 desc $$;
