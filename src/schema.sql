@@ -37,34 +37,7 @@ create table dbo.sj_fybj_grxx (
     last_modified timestamp,
     primary key (grid)
 );
-create table dbo.sj_fybj_grxx_ar (
-    fn_grid text,
-    fn_gx text,
-    grid text not null,
-    yhid text,
-    xm text,
-    xb text,
-    sfz_lx text,
-    sfz_hm text,
-    csrq timestamp,
-    hjfl text,
-    whcd text,
-    gj text,
-    mz text,
-    hkdz_dqid text,
-    hkdz_arrdqid text,
-    hkdz_dqfhmc text,
-    hkdz_mx text,
-    jtzz_dqid text,
-    jtzz_arrdqid text,
-    jtzz_dqfhmc text,
-    jtzz_mx text,
-    bz text,
-    dwid text,
-    zt smallint,
-    last_modified timestamp,
-    primary key (grid)
-);
+create table dbo.sj_fybj_grxx_ar (like dbo.sj_fybj_grxx including all, fn_grid text, fn_gx text);
 create table dbo.sj_ylfn_jbzl (
     daid text not null,
     yhid text,
