@@ -1,6 +1,7 @@
 // Stand-in for the maker's database library JDBGeneral (not available): only the members that
 // YlfnBusiness and dbll call. It runs on PostgreSQL through Npgsql, rewriting the few T-SQL forms
-// that the given SQL uses (select top N, GETDATE(), DATEDIFF, DATEADD, convert(varchar(10),x,120), exec).
+// that the given SQL uses (select top N, GETDATE(), DATEDIFF, DATEADD, convert(varchar(10),x,120), exec,
+// and a number run into the "order by" after it, which SQL Server reads and PostgreSQL does not).
 using Npgsql;
 using System;
 using System.Collections;
@@ -37,6 +38,7 @@ namespace JDBGeneral
                 sql = "select " + sql.Substring(top.Length) + " limit " + top.Groups[1].Value;
             }
             sql = Regex.Replace(sql, @"\bGETDATE\(\)", "localtimestamp", I);
+            sql = Regex.Replace(sql, @"([=<>]\s*\d+)(order\s)", "$1 $2", I);
             sql = Regex.Replace(sql, @"\b(DATEDIFF|DATEADD)\(\s*(\w+)\s*,", "dbo.$1('$2',", I);
             sql = Regex.Replace(sql, @"\bconvert\(varchar\(10\),\s*([\w.]+)\s*,\s*120\)", "to_char($1,'YYYY-MM-DD')", I);
             Match exec = Regex.Match(sql, @"^\s*exec\s+([\w.]+)\s*(.*)$", I);

@@ -1,4 +1,5 @@
 using Newtonsoft.Json.Linq;
+using System.Linq;
 using Xunit;
 using static Ylfn.Tests.Api;
 
@@ -101,6 +102,28 @@ namespace Ylfn.Tests
             Assert.Equal("转出原因不能为空", (string)Call("YlfnBatchZc", "data", data)["msg"]);
             Assert.Equal("200", (string)Call("YlfnBatchZc", "data", data, "zcyy", "随夫迁出")["code"]);
             Assert.Equal("随夫迁出", Scalar("select zc_sm from dbo.sj_ylfn_jbzl where daid=@p0 and zc=1", b));
+        }
+
+        [Fact]
+        public void GetYlfnList_ListsManagedDueAndTransferredOutRecords_WithItsFilters()
+        {
+            string sa = NewSfzhm(), a = AddWoman(sa), sb = NewSfzhm(), b = AddWoman(sb, jtzz: "440000,440100,440104");
+            Call("YlfnZc", "daid", b, "zc_sm", "外迁");
+            System.Func<string, string[], JArray> list = (name, kv) => (JArray)Call("GetYlfnList", kv)["data"][name];
+            System.Func<JArray, string, bool> has = (rows, daid) => rows.Any(r => (string)r["daid"] == daid);
+
+            Assert.True(has(list("zgdata", new[] { "sfz_hm", sa }), a));
+            Assert.True(has(list("dsfdata", new[] { "sfz_hm", sa }), a));
+            Assert.True(has(list("zcdata", new[] { "sfz_hm", sb }), b));
+            Assert.False(has(list("zgdata", new[] { "sfz_hm", sb }), b));
+            Assert.True(has(list("zgdata", new[] { "xm", "王", "dztype", "xzz", "dz", "广东省广州市天河区", "ja", "0" }), a));
+            Assert.False(has(list("zcdata", new[] { "dztype", "xzz", "dz", "广东省广州市天河区" }), b));
+            Assert.Null(Call("GetYlfnList", "zt", "zg")["data"]["dsfdata"]);
+
+            Call("AddYlfnSfjl", "daid", a, "sffs", "电话", "sfysid", "r0101", "sfsm", "好", "sfrq", "2026-01-01", "yyrq", System.DateTime.Today.AddDays(30).ToString("yyyy-MM-dd"));
+            Assert.False(has(list("dsfdata", new[] { "sfz_hm", sa }), a));
+            Call("AddYlfnSfjl", "daid", a, "sffs", "电话", "sfysid", "r0101", "sfsm", "好", "sfrq", "2026-02-01", "yyrq", "2026-03-01");
+            Assert.True(has(list("dsfdata", new[] { "sfz_hm", sa }), a));
         }
 
         [Fact]
