@@ -4,10 +4,8 @@ using Newtonsoft.Json;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.ComponentModel.DataAnnotations;
 using System.Data.SqlClient;
 using System.Linq;
-using System.Reflection;
 
 namespace dbll
 {
@@ -57,7 +55,7 @@ namespace dbll
     {
         public static object WrieteRzSql(T model, loginCzy czy, string czfs, string msg)
         {
-            string id = string.Join(",", typeof(T).GetProperties().Where(p => p.IsDefined(typeof(KeyAttribute))).Select(p => p.GetValue(model)));
+            string id = string.Join(",", bTable<T>.Keys.Select(p => p.GetValue(model)));
             return new KeyValuePair<string, SqlParameter[]>("insert into dbo.rz_czrz (bm,jlid,czfs,czsm,czyid,czrq,nr) values (@bm,@jlid,@czfs,@czsm,@czyid,localtimestamp,@nr)",
                 new[] { new SqlParameter("@bm", typeof(T).Name), new SqlParameter("@jlid", id), new SqlParameter("@czfs", czfs), new SqlParameter("@czsm", msg),
                     new SqlParameter("@czyid", (object)czy?.czyid ?? DBNull.Value), new SqlParameter("@nr", JsonConvert.SerializeObject(model)) });

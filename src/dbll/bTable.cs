@@ -18,7 +18,7 @@ namespace dbll
     {
         protected static readonly string Table = "dbo." + typeof(T).Name;
         static readonly PropertyInfo[] Props = typeof(T).GetProperties();
-        static readonly PropertyInfo[] Keys = Props.Where(p => p.IsDefined(typeof(KeyAttribute))).ToArray();
+        internal static readonly PropertyInfo[] Keys = Props.Where(p => p.IsDefined(typeof(KeyAttribute))).ToArray();
         static readonly bool HasZt = Props.Any(p => p.Name == "zt");
 
         /// <summary>Converts a database or request value to the property's type and sets it.</summary>
