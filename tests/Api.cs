@@ -69,7 +69,7 @@ namespace Ylfn.Tests
         /// <summary>A woman's record with the fields that AddYlfnJbzl requires; returns its daid.</summary>
         public static string AddWoman(string sfzhm, string czyid = "czy01", string jtzz = "440000,440100,440106", string csrq = "1996-05-01")
         {
-            JObject r = Call("AddYlfnJbzl", "czyid", czyid, "xm", "王芳", "lxdh", "13800000000", "dqnl", "30", "sfz_hm", sfzhm, "gj", "中国",
+            Call("AddYlfnJbzl", "czyid", czyid, "xm", "王芳", "lxdh", "13800000000", "dqnl", "30", "sfz_hm", sfzhm, "gj", "中国",
                 "mz", "汉族", "whcd", "大学", "hkdz_arrdqid", "440000,440100,440106", "jtzz_arrdqid", jtzz, "csrq", csrq,
                 "ar_xm", "李强", "ar_sfz_hm", "440106199001019999");
             return (string)Scalar("select jbzl.daid from dbo.sj_ylfn_jbzl jbzl join dbo.sj_fybj_grxx grxx on grxx.grid=jbzl.grid where grxx.sfz_hm=@p0", sfzhm);
