@@ -502,7 +502,7 @@ namespace AppYlfn
             model.cc = request["cc"] == null ? model.cc : Convert.ToByte(request["cc"]);
             model.mcyj = request["mcyj"] == null ? model.mcyj : JString.GMTToLocal(request["mcyj"]); ;
             model.ycq = request["ycq"] == null ? model.ycq : JString.GMTToLocal(request["ycq"]); ;
-            model.gwyq = request["gwycf"] == null ? model.gwyq : Convert.ToBoolean(request["gwycf"]);
+            model.gwyq = request["gwyq"] == null ? model.gwyq : Convert.ToBoolean(request["gwyq"]);
             model.jd = request["jd"] == null ? model.jd : Convert.ToBoolean(request["jd"]);
             model.jdrq = request["jdrq"]== null ? model.jdrq: JString.GMTToLocal(request["jdrq"]); ;
             model.jdys = request["jdys"] == null ? model.jdys : Convert.ToString(request["jdys"]);

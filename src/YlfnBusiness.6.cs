@@ -45,6 +45,7 @@ namespace AppYlfn
                         sj_ylfn_sfb sfbmodel = dbll.bSjylfnsfb.GetModel(yhId, request["sjid"]);
                         sj_ylfn_jbzl jbzlmodel = dbll.bSjylfnjbzl.GetModel(yhId, sfbmodel.dybid);
                         sj_yqgl_jbzl yqJbzlModel = new sj_yqgl_jbzl();//孕情库信息
+                        bool yqdjOld = sfbmodel.yqdj;//修改前是否登记为孕
                         if (jbzlmodel != null)
                         {//管理档案信息更新
                             sfbmodel.sfrq = request["sfrq"].GMTToLocal();
@@ -89,7 +90,7 @@ namespace AppYlfn
                                 listSql.Add(dbll.bSjphotosfdj.AddSql(photoSfdj));
                             }
                         }
-                        if (!sfbmodel.yqdj)
+                        if (!yqdjOld)
                         {//更新孕情：1.原来未登记为孕，现在为登记为孕，2.未转归，
                             bool yqdj = request["yqdj"] == null ? sfbmodel.yqdj : Convert.ToBoolean(request["yqdj"]);
                             if (yqdj)

@@ -60,15 +60,21 @@ namespace Ylfn.Tests
         }
 
         [Fact]
-        public void AddYlfnSfjl_WithYqdj_RegistersThePregnancy()
+        public void Yqdj_RegistersThePregnancy_WhenAFollowUpIsAddedOrEdited()
         {
             string s = NewSfzhm(), daid = AddWoman(s);
-            string[] preg = { "yqdj", "true", "cc", "0", "ycq", "2027-05-01", "djfs", "随访", "hyjh", "计划内", "gwyq", "false", "mcyj", "2026-08-01", "yxjdyyid", "4401040001" };
+            string[] preg = { "yqdj", "true", "cc", "0", "ycq", "2027-05-01", "djfs", "随访", "hyjh", "计划内", "gwyq", "true", "mcyj", "2026-08-01", "yxjdyyid", "4401040001" };
             Assert.Equal("孕次不能为空", (string)Call("AddYlfnSfjl", Visit(daid, s, preg))["msg"]);
             Assert.Equal("新增成功", (string)Call("AddYlfnSfjl", Visit(daid, s, preg.Concat(new[] { "yc", "1" }).ToArray()))["msg"]);
             Assert.Equal("发现孕情", Scalar("select stateinfo from dbo.sj_ylfn_jbzl where daid=@p0", daid));
-            Assert.Equal("越秀区妇幼保健院", Scalar("select y.yxjdyy from dbo.sj_yqgl_jbzl y join dbo.sj_ylfn_jbzl j on j.grid=y.grid where j.daid=@p0 and y.yc=1 and y.ycq='2027-05-01' and y.xm='王芳'", daid));
+            Assert.Equal("越秀区妇幼保健院", Scalar("select y.yxjdyy from dbo.sj_yqgl_jbzl y join dbo.sj_ylfn_jbzl j on j.grid=y.grid where j.daid=@p0 and y.yc=1 and y.ycq='2027-05-01' and y.xm='王芳' and y.gwyq=1", daid));
             Assert.Equal((short)1, Scalar("select yqdj from dbo.sj_ylfn_sfb where dybid=@p0", daid));
+
+            string t = NewSfzhm(), edited = AddWoman(t);
+            Call("AddYlfnSfjl", Visit(edited, t));
+            Assert.Equal("修改成功", (string)Call("UpdateYlfnSfjl", Visit(edited, t, preg.Concat(new[] { "yc", "1", "sjid", Sfb(edited) }).ToArray()))["msg"]);
+            Assert.Equal(1L, Scalar("select count(*) from dbo.sj_yqgl_jbzl y join dbo.sj_ylfn_jbzl j on j.grid=y.grid and j.stateinfo='发现孕情' where j.daid=@p0 and y.gwyq=1", edited));
+            Assert.Equal((short)1, Scalar("select yqdj from dbo.sj_ylfn_sfb where dybid=@p0", edited));
         }
 
         [Fact]
