@@ -94,9 +94,8 @@ namespace AppYlfn
                             tzxx.fsdwmc = Operator.dwmc;
                             tzxx.fsryid = Operator.ryid;
                             tzxx.fsryxm = Operator.xm;
-                            tzxx.jsdwid = model.gldwid;
-                            tzxx.jsdwmc = model.gldwmc;
-                            tzxx.jsdwmc = model.gldwmc;
+                            tzxx.jsdwid = js_dwid;
+                            tzxx.jsdwmc = js_dwmc;
                             if (type == "zd")
                             {
                                 tzxx.xxtitle = "育龄妇女档案申请转档通知";
@@ -716,7 +715,6 @@ namespace AppYlfn
                         zdjl.js_success = false;
                         zdjl.js_sm = jjsm;
                         zdjl.bzsm = jjsm;
-                        zdjl.js_success = true;
 
                         //发送消息
                         sj_fybj_tzxx tzxx = new sj_fybj_tzxx();

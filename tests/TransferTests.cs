@@ -45,7 +45,7 @@ namespace Ylfn.Tests
             JObject n = Notice("GetYlfnZdList", "czy02", daid);
             JObject r = Call("Refuse", "czyid", "czy02", "daid", daid, "fsryid", "r0101", "sjid", (string)n["sjid"], "jjsm", "不在辖区");
             Assert.Equal("发送成功", (string)r["msg"]);
-            Assert.Equal("不在辖区", Scalar("select js_sm from dbo.sj_fybj_zdjl where sjid=@p0 and js_qr=1", (string)n["sjid"]));
+            Assert.Equal("不在辖区", Scalar("select js_sm from dbo.sj_fybj_zdjl where sjid=@p0 and js_qr=1 and js_success=0", (string)n["sjid"]));
             Assert.Equal(A, Scalar("select gldwid from dbo.sj_ylfn_jbzl where daid=@p0", daid));
             string tzid = (string)Scalar("select t.tzid from dbo.sj_fybj_tzxx t join dbo.sj_fybj_tzxx_yd yd on yd.tzid=t.tzid where t.dybid=@p0 and yd.ryid='r0101' and t.xxtitle='拒绝接收育龄妇女档案通知'", daid);
             Assert.NotNull(tzid);
@@ -75,6 +75,7 @@ namespace Ylfn.Tests
             Assert.Equal("转档机构不能为空", (string)Call("YlfnBatchZd", "data", data)["msg"]);
             Assert.Equal("批量转档成功", (string)Call("YlfnBatchZd", "data", data, "dwid", B, "zc_sm", "搬家", "type", "zd")["msg"]);
             Assert.Equal(2L, Scalar("select count(*) from dbo.sj_fybj_zdjl where dybid in (@p0,@p1) and js_dwid=@p2 and type='zd'", a, b, B));
+            Assert.Equal(2L, Scalar("select count(*) from dbo.sj_fybj_tzxx where dybid in (@p0,@p1) and jsdwid=@p2 and xxlr like '%转档到越秀区妇幼保健院'", a, b, B));
             Assert.NotNull(Notice("GetYlfnZdList", "czy02", a));
             Assert.NotNull(Notice("GetYlfnZdList", "czy02", b));
         }
