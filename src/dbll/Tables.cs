@@ -111,10 +111,7 @@ namespace dbll
             return false;
         }
     }
-}
 
-namespace dbll
-{
     public class bSjwzff : bTable<sj_wz_ff>
     {
         /// <summary>Puts the handout of sl of stock kc to the woman grxx (or the husband grxxar) into
