@@ -274,10 +274,10 @@ namespace AppYlfn
                                 }
                                 else
                                 {
-                                    grxxModel = dbll.bSjfybjgrxx.GetModel(Operator.dwid, request["grid"]);
+                                    grxxModel = dbll.bSjfybjgrxx.GetModel(Operator.yhid, request["grid"]);
                                     grxxModel.last_modified = DateTime.Now;
                                     GrxxWriteModel(grxxModel);
-                                    ARModel = dbll.bSjfybjgrxxar.GetModel(Operator.dwid, request["ar_grid"]);
+                                    ARModel = dbll.bSjfybjgrxxar.GetModel(Operator.yhid, request["ar_grid"]);
                                     ARModel.last_modified = DateTime.Now;
                                     GrxxArWriteModel(ARModel);
                                 }
@@ -307,7 +307,7 @@ namespace AppYlfn
                                 yqendModel.djrq = DateTime.Now;
                                 yqendModel.last_modified = DateTime.Now;
                                 YqglWriteModel(yqendModel, yhid);
-                                var sjy_jbzlList = dbll.bSjylfnjbzl.GetModelFilter(dwid, "and grid='" + EscapeSql(grxxModel.grid) + "'");
+                                var sjy_jbzlList = dbll.bSjylfnjbzl.GetModelFilter(yhid, "and grid='" + EscapeSql(grxxModel.grid) + "'");
                                 if (sjy_jbzlList.Count == 0)
                                 {
                                     jbzlModel.yhid = yhid;
@@ -423,7 +423,7 @@ namespace AppYlfn
             model.gwyq = string.IsNullOrEmpty(request["gwyq"]) ? model.gwyq : Convert.ToBoolean(request["gwyq"]);
             model.yxjdyyid = request["yxjdyyid"] == null ? model.yxjdyyid : Convert.ToString(request["yxjdyyid"]);
             db.dm_xtgl_dwdm dwdmModel = dbll.bDmxtgldwdm.GetModel(yhid, model.yxjdyyid);
-            model.yxjdyy = dwdmModel.mc;
+            model.yxjdyy = dwdmModel == null ? model.yxjdyy : dwdmModel.mc;
             model.djfs = request["djfs"] == null ? model.djfs : Convert.ToString(request["djfs"]);
             model.rsfs = request["rsfs"] == null ? model.rsfs : Convert.ToString(request["rsfs"]);
         }

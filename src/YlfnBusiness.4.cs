@@ -126,9 +126,10 @@ namespace AppYlfn
             {
                 if (dbll.bLoginCzy.AppCheckOperator(Operator, "sj_yqgl_jbzl", "browse", ref strCode, ref strMsg))
                 {
-                    // Each filter is appended as " and ..." after "where 1=1". Every request value
-                    // passes through EscapeSqlLiteral before it is placed inside quotes.
-                    string where = string.Empty;
+                    // Only the operator's own user's (yhid) follow-ups are listed. Each filter is
+                    // appended as " and ..." after "where 1=1". Every request value passes through
+                    // EscapeSqlLiteral before it is placed inside quotes.
+                    string where = " and yhid=@yhid";
                     string yhid = Operator.yhid;
                     string dwid = Operator.dwid;
                     // The name filter is a prefix match.
@@ -205,7 +206,7 @@ namespace AppYlfn
                     // numbers follow the returned order (newest visit is 1).
                     string sql = "select ROW_NUMBER()over(order by sfrq desc) as xh," +
                        "* from " + DbHelper._FN + ".dbo.vw_yqgl_sfb_cx sfb where 1=1 " + where + " order by sfrq desc";
-                    DataTable dt = DbHelper.Query(sql).Tables[0];
+                    DataTable dt = DbHelper.Query(sql, new System.Data.SqlClient.SqlParameter("@yhid", yhid)).Tables[0];
                     dt.Dispose();
                     JArray jarry = new JArray();
                     jarry = JArray.Parse(JsonHelper.SerializeObject(dt));

@@ -388,7 +388,7 @@ namespace AppYlfn
                                 jbzl.jhw_bl = request["jhw_bl"] == null ? jbzl.jhw_bl : Convert.ToBoolean(request["jhw_bl"]);
                                 jbzl.yxjdyyid = request["yxjdyyid"] == null ? jbzl.yxjdyyid : Convert.ToString(request["yxjdyyid"]);
                                 dm_xtgl_dwdm dwdmModel = bDmxtgldwdm.GetModel(yhid, jbzl.yxjdyyid);
-                                jbzl.yxjdyy = dwdmModel.mc;
+                                jbzl.yxjdyy = dwdmModel == null ? jbzl.yxjdyy : dwdmModel.mc;
                             }
 
                             jbzl.djjgid = dwid;
@@ -520,7 +520,7 @@ namespace AppYlfn
         public string GetYqglLastYqbh()
         {
             string yqbh = string.Empty;
-            string sql = "select top 1 yqbh from " + DbHelper._FN + ".dbo.sj_yqgl_jbzl  order by last_modified desc";
+            string sql = "select top 1 yqbh from " + DbHelper._FN + ".dbo.sj_yqgl_jbzl  order by substring(yqbh,11,6) desc";
             Object temp = DbHelper.GetSingle(sql);
             if (temp != null)
             {

@@ -320,7 +320,7 @@ namespace AppYlfn
             {
                 if (dbll.bLoginCzy.AppCheckOperator(Operator, "sj_ylfn_jbzl", "browse", ref strCode, ref strMsg))
                 {
-                    string filter = string.Empty;
+                    string filter = " and yhid=@yhid";
                     string yhId = Operator.yhid;
                     string jgId = Operator.dwid;
                     if (!string.IsNullOrEmpty(request["xm"]))
@@ -382,7 +382,7 @@ namespace AppYlfn
                     }
                     string strSql = "select ROW_NUMBER()over(order by sfrq desc) as xh,* from " + DbHelper._FN +
                         ".dbo.vw_ylfn_sfb_cx sfb where 1=1 " + filter + " order by sfrq desc";
-                    DataTable dt = DbHelper.Query(strSql).Tables[0];
+                    DataTable dt = DbHelper.Query(strSql, new SqlParameter("@yhid", yhId)).Tables[0];
                     dt.Dispose();
                     JArray jar = new JArray();
                     jar = JArray.Parse(JsonHelper.SerializeObject(dt));
@@ -449,15 +449,18 @@ namespace AppYlfn
             sj_photo_sfdj model = dbll.bSjphotosfdj.GetModel(Operator.yhid, sjId);
             try
             {
-                if (!string.IsNullOrEmpty(model.url))
+                if (dbll.bLoginCzy.AppCheckOperator(Operator, model.dyb == "sj_yqgl_sfb" ? "sj_yqgl_jbzl" : "sj_ylfn_jbzl", "delete", ref strCode, ref strMsg))
                 {
-                    DeleteFile(model.url);//删除远程URl附件
+                    if (!string.IsNullOrEmpty(model.url))
+                    {
+                        DeleteFile(model.url);//删除远程URl附件
+                    }
+                    model.zt = 1;
+                    model.last_modified = DateTime.Now;
+                    dbll.bSjphotosfdj.Update(model);
+                    strCode = StatusCode._200;
+                    strMsg = "删除成功";
                 }
-                model.zt = 1;
-                model.last_modified = DateTime.Now;
-                dbll.bSjphotosfdj.Update(model);
-                strCode = StatusCode._200;
-                strMsg = "删除成功";
             }
             catch (Exception ex)
             {
@@ -598,7 +601,7 @@ namespace AppYlfn
                         JObject tempJO2 = new JObject();
                         tempJO2.Add("name", "结案人数");
                         tempJO2.Add("month", dr["month"] == null ? "" : Convert.ToString(dr["month"]));
-                        tempJO2.Add("value", dr["jds"] == null ? 0 : Convert.ToInt32(dr["jas"]));
+                        tempJO2.Add("value", dr["jas"] == null ? 0 : Convert.ToInt32(dr["jas"]));
                         jar.Add(tempJO1);
                         jar.Add(tempJO2);
                     }

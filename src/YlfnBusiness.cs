@@ -87,10 +87,10 @@ namespace AppYlfn
 								}
 								else//存在时更新个人信息
 								{
-									grxx = bSjfybjgrxx.GetModel(dwid, request["grid"]);
+									grxx = bSjfybjgrxx.GetModel(yhid, request["grid"]);
 									grxx.last_modified = DateTime.Now;
 									GrxxWriteModel(grxx);
-									grxxar = bSjfybjgrxxar.GetModel(dwid, request["ar_grid"]);
+									grxxar = bSjfybjgrxxar.GetModel(yhid, request["ar_grid"]);
 									grxxar.last_modified = DateTime.Now;
 									GrxxArWriteModel(grxxar);
 								}

@@ -36,6 +36,10 @@ namespace Ylfn.Tests
             Assert.Equal("上门", (string)((JArray)Call("GetYlfnSfjlByDaid", "daid", daid)["data"]).Single()["sffs"]);
             Assert.Contains((JArray)Call("GetYlfnSfjlList", "xm", "王", "sffs", "上门", "dztype", "hkd", "dz", "广东省广州市天河区")["data"], r => (string)r["sjid"] == sjid);
             Assert.DoesNotContain((JArray)Call("GetYlfnSfjlList", "sfysid", "r0102")["data"], r => (string)r["sjid"] == sjid);
+            string t = NewSfzhm(), other = AddWoman(t, "czy02");
+            Assert.Equal("新增成功", (string)Call("AddYlfnSfjl", Visit(other, t, "czyid", "czy02"))["msg"]);
+            Assert.Contains((JArray)Call("GetYlfnSfjlList", "czyid", "czy02")["data"], r => (string)r["dybid"] == other);
+            Assert.DoesNotContain((JArray)Call("GetYlfnSfjlList")["data"], r => (string)r["dybid"] == other);
 
             Assert.Equal("删除成功", (string)Call("DeleteYlfnSfjl", "sjid", sjid)["msg"]);
             Assert.Equal((short)1, Scalar("select zt from dbo.sj_ylfn_sfb where sjid=@p0", sjid));

@@ -34,6 +34,10 @@ namespace Ylfn.Tests
             Assert.Equal((long.Parse(bh1) + 1).ToString(), Scalar("select yqbh from dbo.sj_yqgl_jbzl where yqid=@p0", y2));
             Assert.Equal(1L, Scalar("select count(*) from dbo.vw_ylfn_jbzl_cx where sfz_hm=@p0", s2));
             Assert.Equal("赵敏", Scalar("select xm from dbo.sj_fybj_grxx where sfz_hm=@p0", s2));
+
+            Assert.Equal("已建档标记成功", (string)Call("YqscJdbj", "yqid", y1, "jdyy", "市一院", "jdys", "刘医生")["msg"]);
+            string y3 = AddScreening(NewSfzhm(), Lmp);
+            Assert.Equal((long.Parse(bh1) + 2).ToString(), Scalar("select yqbh from dbo.sj_yqgl_jbzl where yqid=@p0", y3));
         }
 
         [Fact]
@@ -47,6 +51,11 @@ namespace Ylfn.Tests
             Assert.Equal("修改成功", (string)Call("UpdateYqsc", kv)["msg"]);
             Assert.Equal("越秀区妇幼保健院", Scalar("select yxjdyy from dbo.sj_yqgl_jbzl where yqid=@p0 and yc=2 and gwyq=1 and lxdh='13711111111'", yqid));
             Assert.Equal("广东省广州市越秀区", Scalar("select jtzz_dqfhmc from dbo.sj_fybj_grxx where sfz_hm=@p0 and xm='赵敏敏'", s));
+
+            Assert.Equal("已建档标记成功", (string)Call("YqscJdbj", "yqid", yqid, "jdyy", "市一院", "jdys", "刘医生")["msg"]);
+            kv[kv.Length - 1] = "-";
+            Assert.Equal("修改成功", (string)Call("UpdateYqsc", kv)["msg"]);
+            Assert.Equal("越秀区妇幼保健院", Scalar("select yxjdyy from dbo.sj_yqgl_jbzl where yqid=@p0 and yxjdyyid='-'", yqid));
         }
 
         [Fact]
@@ -107,13 +116,20 @@ namespace Ylfn.Tests
 
             string yyid = (string)Scalar("select yyid from dbo.sj_fybj_yytz where dybid=@p0", sjid);
             Assert.Equal("新增成功", (string)Call("UpdateYqscSfjl", "sjid", sjid, "yyid", yyid, "sffs", "上门", "sfysid", "r0101", "sfsm", "复查",
-                "yqgl", "无", "sfrq", "2026-12-02", "yyrq", "2027-02-01")["msg"]);
+                "yqgl", "无", "sfrq", "2026-12-02", "yyrq", "2027-02-01", "fileList", new JArray(new JObject { ["thumbUrl"] = "data:image/png;base64,iVBORw==" }).ToString())["msg"]);
             Assert.Equal("上门", Scalar("select sffs from dbo.sj_yqgl_sfb where sjid=@p0 and sfys='张医生'", sjid));
             Assert.Equal(DateTime.Parse("2027-02-01"), Scalar("select yyrq from dbo.sj_fybj_yytz where yyid=@p0", yyid));
+
+            string photo = (string)Scalar("select sjid from dbo.sj_photo_sfdj where dybid=@p0 and dyb='sj_yqgl_sfb'", sjid);
+            Assert.Equal("没有sj_yqgl_jbzl的delete权限", (string)Call("DeleteImg", "czyid", "czy02", "sjid", photo)["msg"]);
+            Assert.Equal("删除成功", (string)Call("DeleteImg", "sjid", photo)["msg"]);
 
             Assert.Single((JArray)Call("GetYqscSfjlList", "xm", "赵敏", "sffs", "上门")["data"], r => (string)r["sjid"] == sjid);
             JArray byYqid = (JArray)Call("GetYqscSfjlByYqid", "yqid", yqid)["data"];
             Assert.Equal(s, (string)byYqid.Single()["sfz_hm"]);
+            Scalar("update dbo.sj_yqgl_sfb set yhid='4401040001' where sjid=@p0", sjid);
+            Assert.DoesNotContain((JArray)Call("GetYqscSfjlList")["data"], r => (string)r["sjid"] == sjid);
+            Scalar("update dbo.sj_yqgl_sfb set yhid='4401060001' where sjid=@p0", sjid);
 
             Assert.Equal("删除成功", (string)Call("DeleteYqscSfjl", "sjid", sjid)["msg"]);
             Assert.Empty((JArray)Call("GetYqscSfjlByYqid", "yqid", yqid)["data"]);
