@@ -11,7 +11,9 @@ if [ -n "$need" ]; then
     apt-get update -qq
     DEBIAN_FRONTEND=noninteractive apt-get install -y -qq $need >/dev/null
 fi
-pg_ctlcluster 15 main start >/dev/null 2>&1 || pg_ctlcluster 15 main status >/dev/null
+pg_start() { pg_ctlcluster 15 main start >/dev/null 2>&1 || pg_ctlcluster 15 main status >/dev/null; }
+# A socket lock file left by a server that was killed stops a start: it is dropped and the start tried again.
+pg_start || { rm -f /var/run/postgresql/.s.PGSQL.5432.lock; pg_start; }
 psql_pg() { runuser -u postgres -- psql -v ON_ERROR_STOP=1 -q "$@"; }
 psql_pg -tc "select 1 from pg_roles where rolname='ylfn'" | grep -q 1 || psql_pg -c "create role ylfn login password 'ylfn'"
 psql_pg -tc "select 1 from pg_database where datname='ylfn'" | grep -q 1 || psql_pg -c "create database ylfn owner ylfn"
