@@ -34,17 +34,17 @@ namespace AppYlfn
                 string strSql = string.Empty;
                 if (!string.IsNullOrEmpty(request["sfz_hm"]))
                 {
-                    strWhere += " and sfz_hm='" + EscapeSql(request["sfz_hm"]) + "'";
+                    strWhere += " and sfz_hm='" + EscapeSqlLiteral(request["sfz_hm"]) + "'";
                 }
                 else
                 {
                     if (!string.IsNullOrEmpty(request["xm"]))
                     {
-                        strWhere = strWhere + " and  xm  like '" + EscapeSql(request["xm"]) + "%'";
+                        strWhere = strWhere + " and  xm  like '" + EscapeSqlLiteral(request["xm"]) + "%'";
                     }
                     if (!string.IsNullOrEmpty(request["start"]) && !string.IsNullOrEmpty(request["end"]))
                     {
-                        strWhere = strWhere + " and  (DATEDIFF(year,csrq,GETDATE()) >='" + EscapeSql(request["start"]) + "' and  DATEDIFF(year,csrq,GETDATE()) <='" + EscapeSql(request["end"]) + "')";
+                        strWhere = strWhere + " and  (DATEDIFF(year,csrq,GETDATE()) >='" + EscapeSqlLiteral(request["start"]) + "' and  DATEDIFF(year,csrq,GETDATE()) <='" + EscapeSqlLiteral(request["end"]) + "')";
                     }
                     if (request["dztype"] == "hkd")
                     {
@@ -55,13 +55,13 @@ namespace AppYlfn
                             db.dm_xtgl_xzdq model = dbll.bDmxtglxzdq.GetModel(yhid, xzdqid);
                             if (model != null)
                             {
-                                strWhere = strWhere + " and  hkdz_dqfhmc like '" + EscapeSql(model.dqfhmc) + "%'";
+                                strWhere = strWhere + " and  hkdz_dqfhmc like '" + EscapeSqlLiteral(model.dqfhmc) + "%'";
                             }
                         }
                         else
                         {
                             var dqid = JGeneral.JString.GetDqid_xq(Operator.czyjb, Operator.dqid);
-                            strWhere = strWhere + " and  hkdz_dqid like '" + EscapeSql(dqid) + "%'";
+                            strWhere = strWhere + " and  hkdz_dqid like '" + EscapeSqlLiteral(dqid) + "%'";
                         }
                     }
                     if (request["dztype"] == "xzz")
@@ -73,23 +73,23 @@ namespace AppYlfn
                             db.dm_xtgl_xzdq model = dbll.bDmxtglxzdq.GetModel(yhid, xzdqid);
                             if (model != null)
                             {
-                                strWhere = strWhere + " and  jtzz_dqfhmc like'" + EscapeSql(model.dqfhmc) + "%'";
+                                strWhere = strWhere + " and  jtzz_dqfhmc like'" + EscapeSqlLiteral(model.dqfhmc) + "%'";
                             }
                         }
                         else
                         {
                             var dqid = JGeneral.JString.GetDqid_xq(Operator.czyjb, Operator.dqid);
-                            strWhere = strWhere + " and  jtzz_dqid like'" + EscapeSql(dqid) + "%'";
+                            strWhere = strWhere + " and  jtzz_dqid like'" + EscapeSqlLiteral(dqid) + "%'";
                         }
                     }
                     if (!string.IsNullOrEmpty(request["jddwmc"]))
                     {
                         db.dm_xtgl_dwdm model = dbll.bDmxtgldwdm.GetModel(Operator.yhid, request["jddwmc"]);
-                        strWhere = strWhere + " and gldwmc='" + EscapeSql(model.mc) + "'";
+                        strWhere = strWhere + " and gldwmc='" + EscapeSqlLiteral(model.mc) + "'";
                     }
                     if (!string.IsNullOrEmpty(request["startDate"]) && !string.IsNullOrEmpty(request["endDate"]))
                     {
-                        strWhere = strWhere + " and (convert(varchar(10),glrq,120) >='" + EscapeSql(request["startDate"]) + "' and  convert(varchar(10),glrq,120) <='" + EscapeSql(request["endDate"]) + "')";
+                        strWhere = strWhere + " and (convert(varchar(10),glrq,120) >='" + EscapeSqlLiteral(request["startDate"]) + "' and  convert(varchar(10),glrq,120) <='" + EscapeSqlLiteral(request["endDate"]) + "')";
                     }
                 }
                 if (request["zt"] != null)
@@ -154,7 +154,7 @@ namespace AppYlfn
                           + " inner join " + JDBGeneral.DbHelper._FN + ".dbo.sj_ylfn_jbzl ylfn on ylfn.daid = tzxx.dybid"
                           + " inner join " + JDBGeneral.DbHelper._FN + ".dbo.sj_fybj_grxx grxx on grxx.grid = ylfn.grid "
                           + " where  xxlx = 'tips' and tzxx.dyb = 'sj_ylfn_jbzl' and tzxx.zt = 0 and yd.zt = 0 and tzxx.fsrq > DATEADD(DAY, -6, GETDATE())"
-                          + " and zdjl.js_qr = 0 and   zdjl.type = 'zd' and yd.ryid ='" + EscapeSql(Operator.ryid) + "'";
+                          + " and zdjl.js_qr = 0 and   zdjl.type = 'zd' and yd.ryid ='" + EscapeSqlLiteral(Operator.ryid) + "'";
                 DataTable dt = JDBGeneral.DbHelper.Query(strSql).Tables[0];
                 dt.Dispose();
                 JArray array = new JArray();
@@ -184,7 +184,7 @@ namespace AppYlfn
                           + " inner join " + JDBGeneral.DbHelper._FN + ".dbo.sj_ylfn_jbzl ylfn on ylfn.daid = tzxx.dybid"
                           + " inner join " + JDBGeneral.DbHelper._FN + ".dbo.sj_fybj_grxx grxx on grxx.grid = ylfn.grid "
                           + " where  xxlx = 'tips' and tzxx.dyb = 'sj_ylfn_jbzl' and tzxx.zt = 0 and yd.zt = 0 and tzxx.fsrq > DATEADD(DAY, -6, GETDATE())"
-                          + " and zdjl.js_qr = 0 and   zdjl.type = 'zr' and yd.ryid ='" + EscapeSql(Operator.ryid) + "'";
+                          + " and zdjl.js_qr = 0 and   zdjl.type = 'zr' and yd.ryid ='" + EscapeSqlLiteral(Operator.ryid) + "'";
                 DataTable dt = JDBGeneral.DbHelper.Query(strSql).Tables[0];
                 dt.Dispose();
                 JArray array = new JArray();
@@ -307,7 +307,7 @@ namespace AppYlfn
                                 yqendModel.djrq = DateTime.Now;
                                 yqendModel.last_modified = DateTime.Now;
                                 YqglWriteModel(yqendModel, yhid);
-                                var sjy_jbzlList = dbll.bSjylfnjbzl.GetModelFilter(yhid, "and grid='" + EscapeSql(grxxModel.grid) + "'");
+                                var sjy_jbzlList = dbll.bSjylfnjbzl.GetModelFilter(yhid, "and grid='" + EscapeSqlLiteral(grxxModel.grid) + "'");
                                 if (sjy_jbzlList.Count == 0)
                                 {
                                     jbzlModel.yhid = yhid;
@@ -435,7 +435,7 @@ namespace AppYlfn
         /// <returns></returns>
         private bool CheckYqscData(string sfz_hm)
         {
-            string s = "select grxx.sfz_hm from " + JDBGeneral.DbHelper._FN + ".dbo.sj_fybj_grxx grxx " + " inner join " + JDBGeneral.DbHelper._FN + ".dbo.sj_fybj_grxx_ar grxxar on grxx.grid=grxxar.fn_grid " + " inner join " + JDBGeneral.DbHelper._FN + ".dbo.sj_ycf_yqgl yqgl on grxx.grid=yqgl.grid and yqgl.gl=1 and grxx.sfz_hm='" + EscapeSql(sfz_hm) + "' ";
+            string s = "select grxx.sfz_hm from " + JDBGeneral.DbHelper._FN + ".dbo.sj_fybj_grxx grxx " + " inner join " + JDBGeneral.DbHelper._FN + ".dbo.sj_fybj_grxx_ar grxxar on grxx.grid=grxxar.fn_grid " + " inner join " + JDBGeneral.DbHelper._FN + ".dbo.sj_ycf_yqgl yqgl on grxx.grid=yqgl.grid and yqgl.gl=1 and grxx.sfz_hm='" + EscapeSqlLiteral(sfz_hm) + "' ";
             var obj = JDBGeneral.DbHelper.GetSingle(s);
             if (obj == null)
             {
@@ -445,15 +445,6 @@ namespace AppYlfn
             {
                 return false;
             }
-        }
-        /// <summary>
-        /// SQL 字符串转义
-        /// </summary>
-        /// <param name="value"></param>
-        /// <returns></returns>
-        private static string EscapeSql(string value)
-        {
-            return value == null ? null : value.Replace("'", "''");
         }
         /// <summary>
         /// 修改临床档案

@@ -19,16 +19,6 @@ namespace AppYlfn
     {
 
         /// <summary>
-        /// 转义SQL字符串中的单引号
-        /// </summary>
-        /// <param name="value"></param>
-        /// <returns></returns>
-        private static string SqlLiteral(string value)
-        {
-            return value == null ? null : value.Replace("'", "''");
-        }
-
-        /// <summary>
         /// 获取预孕妇女列表
         /// </summary>
         /// <returns></returns>
@@ -41,18 +31,18 @@ namespace AppYlfn
                 if (!string.IsNullOrEmpty(request["xm"]))
                 {
 
-                    strSql += " and  xm  like '" + SqlLiteral(request["xm"]) + "%'";
+                    strSql += " and  xm  like '" + EscapeSqlLiteral(request["xm"]) + "%'";
 
                 }
                 if (!string.IsNullOrEmpty(request["sfz_hm"]))
                 {
 
-                    strSql += " and  sfz_hm='" + SqlLiteral(request["sfz_hm"]) + "'";
+                    strSql += " and  sfz_hm='" + EscapeSqlLiteral(request["sfz_hm"]) + "'";
 
                 }
                 if (!string.IsNullOrEmpty(request["start"]) && !string.IsNullOrEmpty(request["end"]))
                 {
-                    strSql += " and  (DATEDIFF(year,csrq,GETDATE()) >='" + SqlLiteral(request["start"]) + "' and  DATEDIFF(year,csrq,GETDATE()) <='" + SqlLiteral(request["end"]) + "')";
+                    strSql += " and  (DATEDIFF(year,csrq,GETDATE()) >='" + EscapeSqlLiteral(request["start"]) + "' and  DATEDIFF(year,csrq,GETDATE()) <='" + EscapeSqlLiteral(request["end"]) + "')";
 
                 }
                 if (request["dztype"] == "hkd")
@@ -106,11 +96,11 @@ namespace AppYlfn
                 }
                 if (!string.IsNullOrEmpty(request["djr"]))
                 {
-                    strSql += " and djr='" + SqlLiteral(request["djr"]) + "'";
+                    strSql += " and djr='" + EscapeSqlLiteral(request["djr"]) + "'";
                 }
                 if (!string.IsNullOrEmpty(request["startDate"]) && !string.IsNullOrEmpty(request["endDate"]))
                 {
-                    strSql += " and (convert(varchar(10),djrq,120) >='" + SqlLiteral(request["startDate"]) + "' and  convert(varchar(10),djrq,120) <='" + SqlLiteral(request["endDate"]) + "')";
+                    strSql += " and (convert(varchar(10),djrq,120) >='" + EscapeSqlLiteral(request["startDate"]) + "' and  convert(varchar(10),djrq,120) <='" + EscapeSqlLiteral(request["endDate"]) + "')";
                 }
                 if (!string.IsNullOrEmpty(request["gwyq"]))
                 {
@@ -122,19 +112,19 @@ namespace AppYlfn
                 }
                 if (!string.IsNullOrEmpty(request["djfs"]))
                 {
-                    strSql += " and djfs='" + SqlLiteral(request["djfs"]) + "'";
+                    strSql += " and djfs='" + EscapeSqlLiteral(request["djfs"]) + "'";
                 }
                 if (!string.IsNullOrEmpty(request["ycstart"]) && !string.IsNullOrEmpty(request["ycend"]))
                 {
-                    strSql += " and (yc >='" + SqlLiteral(request["ycstart"]) + "' and  yc <='" + SqlLiteral(request["ycend"]) + "')";
+                    strSql += " and (yc >='" + EscapeSqlLiteral(request["ycstart"]) + "' and  yc <='" + EscapeSqlLiteral(request["ycend"]) + "')";
                 }
                 if (!string.IsNullOrEmpty(request["ccstart"]) && !string.IsNullOrEmpty(request["ccend"]))
                 {
-                    strSql += " and  (cc>='" + SqlLiteral(request["ccstart"]) + "' and  cc <='" + SqlLiteral(request["ccend"]) + "')";
+                    strSql += " and  (cc>='" + EscapeSqlLiteral(request["ccstart"]) + "' and  cc <='" + EscapeSqlLiteral(request["ccend"]) + "')";
                 }
                 if (!string.IsNullOrEmpty(request["ycqstartDate"]) && !string.IsNullOrEmpty(request["ycqendDate"]))
                 {
-                    strSql += " and (convert(varchar(10),ycq,120) >='" + SqlLiteral(request["ycqstartDate"]) + "' and  convert(varchar(10),ycq,120) <='" + SqlLiteral(request["ycqendDate"]) + "')";
+                    strSql += " and (convert(varchar(10),ycq,120) >='" + EscapeSqlLiteral(request["ycqstartDate"]) + "' and  convert(varchar(10),ycq,120) <='" + EscapeSqlLiteral(request["ycqendDate"]) + "')";
                 }
                 string glzzSql = string.Empty;
                 if (request["zt"] != null)
@@ -214,7 +204,7 @@ namespace AppYlfn
             {
                 if (bLoginCzy.AppCheckOperator(Operator, "sj_yqgl_jbzl", "browse", ref strCode, ref strMsg))
                 {
-                    string whereSql = " and sfb.dybid='" + SqlLiteral(request["yqid"]) + "'";
+                    string whereSql = " and sfb.dybid='" + EscapeSqlLiteral(request["yqid"]) + "'";
                     string yhid = Operator.yhid;
                     if (string.IsNullOrEmpty(yhid))
                     {
@@ -356,7 +346,7 @@ namespace AppYlfn
                             
                             ylfnjbzlModel.stateinfo = "发现孕情";
 
-                            List<sj_ycf_jbzl> ycfModelList = bSjycfjbzl.GetModelFilter(Operator.yhid, "and sfz_hm='" + SqlLiteral(request["sfz_hm"]) + "'");
+                            List<sj_ycf_jbzl> ycfModelList = bSjycfjbzl.GetModelFilter(Operator.yhid, "and sfz_hm='" + EscapeSqlLiteral(request["sfz_hm"]) + "'");
                             
                             jbzl.yhid=Operator.yhid;
                             jbzl.yqid = JImportData.GetTableid(Operator.yhid);

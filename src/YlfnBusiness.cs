@@ -384,15 +384,6 @@ namespace AppYlfn
 
 		#endregion
 		/// <summary>
-		/// 转义SQL字符串中的单引号
-		/// </summary>
-		/// <param name="value"></param>
-		/// <returns></returns>
-		private static string EscapeSqlValue(string value)
-		{
-			return (value ?? string.Empty).Replace("'", "''");
-		}
-		/// <summary>
 		/// 同一人是否已建档
 		/// </summary>
 		/// <param name="sfz_hm"></param>
@@ -401,7 +392,7 @@ namespace AppYlfn
 		{
 			var sql = "select grxx.sfz_hm from " + DbHelper._FN + ".dbo.sj_fybj_grxx grxx " +
 				" inner join " + DbHelper._FN + ".dbo.sj_fybj_grxx_ar grxxar on grxx.grid=grxxar.fn_grid " +
-				" inner join " + DbHelper._FN + ".dbo.sj_ylfn_jbzl jbzl on grxx.grid=jbzl.grid and grxx.sfz_hm='" + EscapeSqlValue(sfz_hm) + "' ";
+				" inner join " + DbHelper._FN + ".dbo.sj_ylfn_jbzl jbzl on grxx.grid=jbzl.grid and grxx.sfz_hm='" + EscapeSqlLiteral(sfz_hm) + "' ";
 			var sfzhm = DbHelper.GetSingle(sql);
 			if (sfzhm == null)
 			{
@@ -414,7 +405,7 @@ namespace AppYlfn
 		{
 			var sql = "select grxx.sfz_hm from " + DbHelper._FN + ".dbo.sj_fybj_grxx grxx " +
 				" inner join " + DbHelper._FN + ".dbo.sj_fybj_grxx_ar grxxar on grxx.grid=grxxar.fn_grid " +
-				" and grxx.sfz_hm='" + EscapeSqlValue(sfz_hm) + "' ";
+				" and grxx.sfz_hm='" + EscapeSqlLiteral(sfz_hm) + "' ";
 			var sfzhm = DbHelper.GetSingle(sql);
 			if (sfzhm == null)
 			{
@@ -431,7 +422,7 @@ namespace AppYlfn
 			try
 			{
 				string sfz_hm = request["sfz_hm"];
-				string sql = "select grxx.*,grxxar.grid as ar_grid,grxxar.xm as ar_xm,grxxar.xb as ar_xb,grxxar.sfz_lx as ar_sfz_lx,grxxar.sfz_hm as ar_sfz_hm,grxxar.csrq as ar_csrq,grxxar.hjfl as ar_hjfl,grxxar.mz as ar_mz,grxxar.whcd as ar_whcd,grxxar.gj as ar_gj,grxxar.hjfl as ar_hjfl,grxxar.hkdz_dqid as ar_hkdz_dqid,grxxar.hkdz_arrdqid as ar_hkdz_arrdqid,grxxar.hkdz_dqfhmc as ar_hkdz_dqfhmc,grxxar.hkdz_mx as ar_hkdz_mx,grxxar.jtzz_dqid as ar_jtzz_dqid,grxxar.jtzz_arrdqid as ar_jtzz_arrdqid,grxxar.jtzz_dqfhmc as ar_jtzz_dqfhmc,grxxar.jtzz_mx as ar_jtzz_mx from " + DbHelper._FN + ".dbo.sj_fybj_grxx grxx  left join " + DbHelper._FN + ".dbo.sj_fybj_grxx_ar grxxar on grxx.grid=grxxar.fn_grid where grxx.zt = 0 and grxx.sfz_hm='" + EscapeSqlValue(sfz_hm) + "'";
+				string sql = "select grxx.*,grxxar.grid as ar_grid,grxxar.xm as ar_xm,grxxar.xb as ar_xb,grxxar.sfz_lx as ar_sfz_lx,grxxar.sfz_hm as ar_sfz_hm,grxxar.csrq as ar_csrq,grxxar.hjfl as ar_hjfl,grxxar.mz as ar_mz,grxxar.whcd as ar_whcd,grxxar.gj as ar_gj,grxxar.hjfl as ar_hjfl,grxxar.hkdz_dqid as ar_hkdz_dqid,grxxar.hkdz_arrdqid as ar_hkdz_arrdqid,grxxar.hkdz_dqfhmc as ar_hkdz_dqfhmc,grxxar.hkdz_mx as ar_hkdz_mx,grxxar.jtzz_dqid as ar_jtzz_dqid,grxxar.jtzz_arrdqid as ar_jtzz_arrdqid,grxxar.jtzz_dqfhmc as ar_jtzz_dqfhmc,grxxar.jtzz_mx as ar_jtzz_mx from " + DbHelper._FN + ".dbo.sj_fybj_grxx grxx  left join " + DbHelper._FN + ".dbo.sj_fybj_grxx_ar grxxar on grxx.grid=grxxar.fn_grid where grxx.zt = 0 and grxx.sfz_hm='" + EscapeSqlLiteral(sfz_hm) + "'";
 				DataTable dt = DbHelper.Query(sql).Tables[0];
 				dt.Dispose();
 				JArray ja = JArray.Parse(JsonHelper.SerializeObject(dt));
