@@ -221,7 +221,7 @@ namespace AppYlfn
             }
             catch (Exception ex)
             {
-                strMsg = ex.Message.ToString().ReplaceAll();
+                strMsg = ex.Message.ReplaceAll();
             }
             return JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(','));
         }
@@ -264,7 +264,7 @@ namespace AppYlfn
             }
             catch (Exception ex)
             {
-                strMsg = ex.Message.ToString().ReplaceAll();
+                strMsg = ex.Message.ReplaceAll();
             }
             return JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(','));
         }
@@ -306,7 +306,7 @@ namespace AppYlfn
             }
             catch (Exception ex)
             {
-                strMsg = ex.Message.ToString().ReplaceAll();
+                strMsg = ex.Message.ReplaceAll();
             }
             return JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(','));
         }
@@ -393,7 +393,7 @@ namespace AppYlfn
             }
             catch (Exception ex)
             {
-                strMsg = ex.Message.ToString().ReplaceAll();
+                strMsg = ex.Message.ReplaceAll();
             }
             return JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(','));
         }
@@ -418,7 +418,7 @@ namespace AppYlfn
             }
             catch (Exception ex)
             {
-                strMsg = ex.Message.ToString().ReplaceAll();
+                strMsg = ex.Message.ReplaceAll();
             }
             return JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(','));
         }
@@ -439,7 +439,7 @@ namespace AppYlfn
             }
             catch (Exception ex)
             {
-                strMsg = ex.Message.ToString().ReplaceAll();
+                strMsg = ex.Message.ReplaceAll();
             }
             return JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(','));
         }
@@ -464,7 +464,7 @@ namespace AppYlfn
             }
             catch (Exception ex)
             {
-                strMsg = ex.Message.ToString().ReplaceAll();
+                strMsg = ex.Message.ReplaceAll();
             }
             return JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(','));
         }
@@ -527,7 +527,7 @@ namespace AppYlfn
             }
             catch (Exception ex)
             {
-                strMsg = ex.Message.ToString().ReplaceAll();
+                strMsg = ex.Message.ReplaceAll();
             }
             return JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(','));
         }
@@ -563,7 +563,7 @@ namespace AppYlfn
             }
             catch (Exception ex)
             {
-                strMsg = ex.Message.ToString().ReplaceAll();
+                strMsg = ex.Message.ReplaceAll();
             }
             return JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(','));
         }
@@ -702,7 +702,7 @@ namespace AppYlfn
             }
             catch (Exception ex)
             {
-                strMsg = ex.Message.ToString().ReplaceAll();
+                strMsg = ex.Message.ReplaceAll();
             }
             return JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(','));
         }

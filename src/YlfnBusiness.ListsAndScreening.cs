@@ -135,9 +135,9 @@ namespace AppYlfn
             }
             catch (Exception ex)
             {
-                strMsg = JGeneral.JString.ReplaceAll(ex.Message.ToString());
+                strMsg = JGeneral.JString.ReplaceAll(ex.Message);
             }
-            return JGeneral.JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(new char[] { ',' }));
+            return JGeneral.JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(','));
         }
         /// <summary>
         /// 获取孕妇转诊通知列表
@@ -165,9 +165,9 @@ namespace AppYlfn
             }
             catch (Exception ex)
             {
-                strMsg = JGeneral.JString.ReplaceAll(ex.Message.ToString());
+                strMsg = JGeneral.JString.ReplaceAll(ex.Message);
             }
-            return JGeneral.JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(new char[] { ',' }));
+            return JGeneral.JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(','));
         }
         /// <summary>
         /// 获取孕妇转诊转入列表
@@ -195,9 +195,9 @@ namespace AppYlfn
             }
             catch (Exception ex)
             {
-                strMsg = JGeneral.JString.ReplaceAll(ex.Message.ToString());
+                strMsg = JGeneral.JString.ReplaceAll(ex.Message);
             }
-            return JGeneral.JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(new char[] { ',' }));
+            return JGeneral.JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(','));
         }
         /// <summary>
         /// 获取孕妇转出列表
@@ -215,9 +215,9 @@ namespace AppYlfn
             }
             catch (Exception ex)
             {
-                strMsg = JGeneral.JString.ReplaceAll(ex.Message.ToString());
+                strMsg = JGeneral.JString.ReplaceAll(ex.Message);
             }
-            return JGeneral.JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(new char[] { ',' }));
+            return JGeneral.JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(','));
         }
         /// <summary>
         /// 添加临床档案
@@ -400,9 +400,9 @@ namespace AppYlfn
             }
             catch (Exception ex)
             {
-                strMsg = JGeneral.JString.ReplaceAll(ex.Message.ToString());
+                strMsg = JGeneral.JString.ReplaceAll(ex.Message);
             }
-            var result = JGeneral.JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(new char[] { ',' }));
+            var result = JGeneral.JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(','));
             return result;
         }
         /// <summary>
@@ -512,9 +512,9 @@ namespace AppYlfn
             }
             catch (Exception e)
             {
-                strMsg = JGeneral.JString.ReplaceAll(e.Message.ToString());
+                strMsg = JGeneral.JString.ReplaceAll(e.Message);
             }
-            var result = JGeneral.JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(new char[] { ',' }));
+            var result = JGeneral.JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(','));
             return result;
         }
         /// <summary>
@@ -563,9 +563,9 @@ namespace AppYlfn
             }
             catch (Exception e)
             {
-                strMsg = JGeneral.JString.ReplaceAll(e.Message.ToString());
+                strMsg = JGeneral.JString.ReplaceAll(e.Message);
             }
-            var result = JGeneral.JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(new char[] { ',' }));
+            var result = JGeneral.JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(','));
             return result;
         }
         /// <summary>
@@ -623,9 +623,9 @@ namespace AppYlfn
             }
             catch (Exception e)
             {
-                strMsg = JGeneral.JString.ReplaceAll(e.Message.ToString());
+                strMsg = JGeneral.JString.ReplaceAll(e.Message);
             }
-            var result = JGeneral.JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(new char[] { ',' }));
+            var result = JGeneral.JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(','));
             return result;
         }
         /// <summary>
@@ -683,10 +683,10 @@ namespace AppYlfn
             }
             catch (Exception e)
             {
-                strMsg = JGeneral.JString.ReplaceAll(e.Message.ToString());
+                strMsg = JGeneral.JString.ReplaceAll(e.Message);
             }
 
-            var result = JGeneral.JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(new char[] { ',' }));
+            var result = JGeneral.JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(','));
             return result;
         }
     }

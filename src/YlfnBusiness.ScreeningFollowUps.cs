@@ -66,11 +66,11 @@ namespace AppYlfn
             }
             catch (Exception ce)
             {
-                strMsg = JString.ReplaceAll(ce.Message.ToString());
+                strMsg = JString.ReplaceAll(ce.Message);
             }
             // The trailing comma is trimmed from the accumulated JSON before it is wrapped in the
             // reply.
-            string callbackStr = JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(Convert.ToChar(',')));
+            string callbackStr = JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(','));
             return callbackStr;
         }
         /// <summary>
@@ -89,7 +89,7 @@ namespace AppYlfn
                     string xm = Operator.xm;
                     string yqid = request["yqid"];
                     db.sj_yqgl_jbzl yqgl = dbll.bSjyqgljbzl.GetModel(yhid, yqid);
-                    yqgl.zt = (byte)1;
+                    yqgl.zt = 1;
                     yqgl.last_modified = DateTime.Now;
                     dbll.bSjyqgljbzl.Update(yqgl);
                     strCode = StatusCode._200;
@@ -112,9 +112,9 @@ namespace AppYlfn
             }
             catch (Exception ce)
             {
-                strMsg = JString.ReplaceAll(ce.Message.ToString());
+                strMsg = JString.ReplaceAll(ce.Message);
             }
-            string callbackStr = JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(Convert.ToChar(',')));
+            string callbackStr = JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(','));
             return callbackStr;
         }
         /// <summary>
@@ -218,9 +218,9 @@ namespace AppYlfn
             }
             catch (Exception ce)
             {
-                strMsg = JString.ReplaceAll(ce.Message.ToString());
+                strMsg = JString.ReplaceAll(ce.Message);
             }
-            string callbackStr = JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(Convert.ToChar(',')));
+            string callbackStr = JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(','));
             return callbackStr;
         }
         public string AddYqscSfjl()
@@ -471,10 +471,10 @@ namespace AppYlfn
             }
             catch (Exception ce)
             {
-                strMsg = JString.ReplaceAll(ce.Message.ToString());
+                strMsg = JString.ReplaceAll(ce.Message);
             }
 
-            string callbackStr = JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(Convert.ToChar(',')));
+            string callbackStr = JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(','));
             return callbackStr;
         }
         /// <summary>
@@ -615,10 +615,10 @@ namespace AppYlfn
             }
             catch (Exception ce)
             {
-                strMsg = JString.ReplaceAll(ce.Message.ToString());
+                strMsg = JString.ReplaceAll(ce.Message);
             }
 
-            string callbackStr = JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(Convert.ToChar(',')));
+            string callbackStr = JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(','));
             return callbackStr;
         }
         /// <summary>
@@ -647,9 +647,9 @@ namespace AppYlfn
             }
             catch (Exception ce)
             {
-                strMsg = JString.ReplaceAll(ce.Message.ToString());
+                strMsg = JString.ReplaceAll(ce.Message);
             }
-            string callbackStr = JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(Convert.ToChar(',')));
+            string callbackStr = JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(','));
             return callbackStr;
         }
         /// <summary>

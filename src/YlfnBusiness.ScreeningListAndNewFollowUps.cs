@@ -104,11 +104,11 @@ namespace AppYlfn
                 }
                 if (!string.IsNullOrEmpty(request["gwyq"]))
                 {
-                    strSql += " and gwyq=" + Convert.ToInt32(request["gwyq"]).ToString();
+                    strSql += " and gwyq=" + Convert.ToInt32(request["gwyq"]);
                 }
                 if (!string.IsNullOrEmpty(request["jd"]))
                 {
-                    strSql += " and jd=" + Convert.ToInt32(request["jd"]).ToString();
+                    strSql += " and jd=" + Convert.ToInt32(request["jd"]);
                 }
                 if (!string.IsNullOrEmpty(request["djfs"]))
                 {
@@ -188,7 +188,7 @@ namespace AppYlfn
             }
             catch (Exception ex)
             {
-                strMsg = JString.ReplaceAll(ex.Message.ToString());  //返回消息
+                strMsg = JString.ReplaceAll(ex.Message);  //返回消息
             }
 
             return JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(','));
@@ -227,7 +227,7 @@ namespace AppYlfn
             }
             catch (Exception ex)
             {
-                strMsg = JString.ReplaceAll(ex.Message.ToString());  //返回消息
+                strMsg = JString.ReplaceAll(ex.Message);  //返回消息
             }
             return JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(','));
         }
@@ -284,7 +284,7 @@ namespace AppYlfn
                         sfb.sfys = dwdmryModle.xm;
                         sfb.yqdj = request["yqdj"] == null ? sfb.yqdj : Convert.ToBoolean(request["yqdj"]);
                         sfb.dwid = dwid;
-                        sfb.zt = (byte)0;
+                        sfb.zt = 0;
                         sfb.last_modified = System.DateTime.Now;
 
 
@@ -294,7 +294,7 @@ namespace AppYlfn
                         yytz.dybid = sfb.sjid;
                         yytz.yyfl = "育龄妇女随访预约";
                         yytz.daid = daid;
-                        yytz.yyrq = request["yyrq"] == null ? yytz.yyrq : JString.GMTToLocal(request["yyrq"]); ;
+                        yytz.yyrq = request["yyrq"] == null ? yytz.yyrq : JString.GMTToLocal(request["yyrq"]);
                         yytz.yyrq_sj = "AM";
                         yytz.yyrq_xqi = 0;
                         yytz.yyrq_jgts = 0;
@@ -304,7 +304,7 @@ namespace AppYlfn
                         sj_fybj_grxx grxx = bSjfybjgrxx.GetModel(yhid, ylfnjbzlModel.grid);
                         yytz.yylr = grxx.xm + "您好!" + dwmc + "将定期安排人员进行随访，下次随访日期为" + yytz.yyrq.ToString("yyyy-MM-dd") + ",有任何情况请及时反馈给我们";
                         yytz.dwid = dwid;  
-                        yytz.zt = (byte)0;
+                        yytz.zt = 0;
                         yytz.last_modified = System.DateTime.Now;
 
                         if (!string.IsNullOrEmpty(request["fileList"]) && JArray.Parse(request["fileList"]).Count > 0)
@@ -334,7 +334,7 @@ namespace AppYlfn
                                 photoModel.cjr = rymc;
                                 photoModel.cjrid = ryid;
                                 photoModel.dwid = dwid;
-                                photoModel.zt = (byte)0;
+                                photoModel.zt = 0;
                                 photoModel.last_modified = System.DateTime.Now;
                                 sqlList.Add(bSjphotosfdj.AddSql(photoModel));
                             }
@@ -385,7 +385,7 @@ namespace AppYlfn
                             jbzl.djjgmc = dwmc;
                             jbzl.djr = rymc;
                             jbzl.djrid = ryid;
-                            jbzl.zt = (byte)0;
+                            jbzl.zt = 0;
                             jbzl.dwid = dwid;
                             jbzl.gl_zz = false;
                             if (grxx != null)
@@ -476,7 +476,7 @@ namespace AppYlfn
             }
             catch (Exception ex)
             {
-                strMsg = JString.ReplaceAll(ex.Message.ToString());  //返回消息
+                strMsg = JString.ReplaceAll(ex.Message);  //返回消息
             }
             return JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(','));
 
@@ -490,11 +490,11 @@ namespace AppYlfn
         {
             model.yc = request["yc"] == null ? model.yc : Convert.ToByte(request["yc"]);
             model.cc = request["cc"] == null ? model.cc : Convert.ToByte(request["cc"]);
-            model.mcyj = request["mcyj"] == null ? model.mcyj : JString.GMTToLocal(request["mcyj"]); ;
-            model.ycq = request["ycq"] == null ? model.ycq : JString.GMTToLocal(request["ycq"]); ;
+            model.mcyj = request["mcyj"] == null ? model.mcyj : JString.GMTToLocal(request["mcyj"]);
+            model.ycq = request["ycq"] == null ? model.ycq : JString.GMTToLocal(request["ycq"]);
             model.gwyq = request["gwyq"] == null ? model.gwyq : Convert.ToBoolean(request["gwyq"]);
             model.jd = request["jd"] == null ? model.jd : Convert.ToBoolean(request["jd"]);
-            model.jdrq = request["jdrq"]== null ? model.jdrq: JString.GMTToLocal(request["jdrq"]); ;
+            model.jdrq = request["jdrq"]== null ? model.jdrq: JString.GMTToLocal(request["jdrq"]);
             model.jdys = request["jdys"] == null ? model.jdys : Convert.ToString(request["jdys"]);
             model.jdysid = request["jdysid"] == null ? model.jdysid : Convert.ToString(request["jdysid"]);
             model.jdyy = request["jdyy"] == null ? model.jdyy : Convert.ToString(request["jdyy"]);
@@ -552,7 +552,7 @@ namespace AppYlfn
                         sfb.sfysid = request["sfysid"];
                         sfb.sfys = bDmxtgldwrydm.GetModel(Operator.yhid, sfb.sfysid).xm;
                         sfb.dwid = Operator.dwid;
-                        sfb.zt = (byte)0;
+                        sfb.zt = 0;
                         sfb.last_modified = System.DateTime.Now;
                         strSqls.Add(bSjylfnsfb.AddSql(sfb));
                         listRz.Add(bRzsjylfnsfb.WrieteRzSql(sfb, Operator, czfs, "新增成功"));
@@ -576,7 +576,7 @@ namespace AppYlfn
             }
             catch (Exception ex)
             {
-                strMsg = JString.ReplaceAll(ex.Message.ToString());  //返回消息
+                strMsg = JString.ReplaceAll(ex.Message);  //返回消息
             }
             return JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(','));
         }

@@ -158,9 +158,9 @@ namespace AppYlfn
             }
             catch (Exception ex)
             {
-                strMsg = JString.ReplaceAll(ex.Message.ToString());
+                strMsg = JString.ReplaceAll(ex.Message);
             }
-            string strJson = JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(new char[] { ',' }));
+            string strJson = JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(','));
             return strJson;
         }
 
@@ -317,9 +317,9 @@ namespace AppYlfn
             }
             catch (Exception ex)
             {
-                strMsg = JString.ReplaceAll(ex.Message.ToString());
+                strMsg = JString.ReplaceAll(ex.Message);
             }
-            string strJson = JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(new char[] { ',' }));
+            string strJson = JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(','));
             return strJson;
 
         }
@@ -422,9 +422,9 @@ namespace AppYlfn
             }
             catch (Exception ex)
             {
-                strMsg = JString.ReplaceAll(ex.Message.ToString());
+                strMsg = JString.ReplaceAll(ex.Message);
             }
-            string strJson = JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(new char[] { ',' }));
+            string strJson = JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(','));
             return strJson;
         }
 
@@ -544,9 +544,9 @@ namespace AppYlfn
             }
             catch (Exception ex)
             {
-                strMsg = JString.ReplaceAll(ex.Message.ToString());
+                strMsg = JString.ReplaceAll(ex.Message);
             }
-            string strJson = JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(new char[] { ',' }));
+            string strJson = JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(','));
             return strJson;
         }
 
@@ -577,9 +577,9 @@ namespace AppYlfn
             }
             catch (Exception ex)
             {
-                strMsg = JString.ReplaceAll(ex.Message.ToString());
+                strMsg = JString.ReplaceAll(ex.Message);
             }
-            string strJson = JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(new char[] { ',' }));
+            string strJson = JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(','));
             return strJson;
         }
 
@@ -677,9 +677,9 @@ namespace AppYlfn
             }
             catch (Exception ex)
             {
-                strMsg = JString.ReplaceAll(ex.Message.ToString());
+                strMsg = JString.ReplaceAll(ex.Message);
             }
-            string strJson = JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(new char[] { ',' }));
+            string strJson = JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(','));
             return strJson;
         }
 
@@ -765,9 +765,9 @@ namespace AppYlfn
             }
             catch (Exception ex)
             {
-                strMsg = JString.ReplaceAll(ex.Message.ToString());
+                strMsg = JString.ReplaceAll(ex.Message);
             }
-            string strJson = JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(new char[] { ',' }));
+            string strJson = JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(','));
             return strJson;
         }
     }

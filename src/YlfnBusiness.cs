@@ -69,7 +69,7 @@ namespace AppYlfn
 								{
 									grxx.yhid = yhid;
 									grxx.grid = JImportData.GetTableid(yhid);
-									grxx.zt = (byte)0;
+									grxx.zt = 0;
 									grxx.bz = DateTime.Now.ToString() + "育龄妇女建档";
 									grxx.dwid = dwid;
 									grxx.last_modified = DateTime.Now;
@@ -79,7 +79,7 @@ namespace AppYlfn
 									grxxar.grid = JImportData.GetTableid(yhid);
 									grxxar.fn_grid = grxx.grid;
 									grxxar.fn_gx = "妻子";
-									grxxar.zt = (byte)0;
+									grxxar.zt = 0;
 									grxxar.bz = DateTime.Now.ToString() + "育龄妇女建档";
 									grxxar.dwid = dwid;
 									grxxar.last_modified = DateTime.Now;
@@ -101,7 +101,7 @@ namespace AppYlfn
 								jbzl.grid = grxx.grid;
 								jbzl.glrq = DateTime.Now;
 								jbzl.stateinfo = "正常管理";
-								jbzl.zt = (byte)0;
+								jbzl.zt = 0;
 								jbzl.ja = false;
 								jbzl.last_modified = DateTime.Now;
 								YlfnJbzlWriteModel(jbzl);
@@ -164,7 +164,7 @@ namespace AppYlfn
 					}
 				}
 			}
-			catch (Exception e) { strMsg = JString.ReplaceAll(e.Message.ToString()); }
+			catch (Exception e) { strMsg = JString.ReplaceAll(e.Message); }
 			return JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(','));
 		}
 		#endregion
@@ -225,7 +225,7 @@ namespace AppYlfn
 					}
 				}
 			}
-			catch (Exception e) { strMsg = JString.ReplaceAll(e.Message.ToString()); }
+			catch (Exception e) { strMsg = JString.ReplaceAll(e.Message); }
 			return JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(','));
 		}
 		#endregion
@@ -244,7 +244,7 @@ namespace AppYlfn
 					var jbzl = bSjylfnjbzl.GetModel(yhid, daid);
 					if (jbzl != null)
 					{
-						jbzl.zt = (byte)1;
+						jbzl.zt = 1;
 						jbzl.last_modified = DateTime.Now;
 						bSjylfnjbzl.Update(jbzl);
 						strCode = StatusCode._200;
@@ -269,7 +269,7 @@ namespace AppYlfn
 					}
 				}
 			}
-			catch (Exception e) { strMsg = JString.ReplaceAll(e.Message.ToString()); }
+			catch (Exception e) { strMsg = JString.ReplaceAll(e.Message); }
 			return JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(','));
 		}
 		#endregion
@@ -433,7 +433,7 @@ namespace AppYlfn
 				strCode = StatusCode._200;
 				strMsg = "获取成功";
 			}
-			catch (Exception e) { strMsg = JString.ReplaceAll(e.Message.ToString()); }
+			catch (Exception e) { strMsg = JString.ReplaceAll(e.Message); }
 			return JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(','));
 		}
 		private bool VerifyRequiredField()
@@ -504,7 +504,7 @@ namespace AppYlfn
 				{
 					if (jbzl.ja_yy == "" || jbzl.ja_yy == null)
 					{
-						strMsg = "结案原因不能为空"; ;
+						strMsg = "结案原因不能为空";
 					}
 					else
 					{
@@ -534,7 +534,7 @@ namespace AppYlfn
 
 				}
 			}
-			catch (Exception e) { strMsg = JString.ReplaceAll(e.Message.ToString()); }
+			catch (Exception e) { strMsg = JString.ReplaceAll(e.Message); }
 			return JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(','));
 		}
 		/// <summary>
@@ -556,7 +556,7 @@ namespace AppYlfn
 
 					if (jayy == "" || jayy == null)
 					{
-						strMsg = "结案原因不能为空"; ;
+						strMsg = "结案原因不能为空";
 					}
 					else
 					{
@@ -594,7 +594,7 @@ namespace AppYlfn
 					}
 				}
 			}
-			catch (Exception e) { strMsg = JString.ReplaceAll(e.Message.ToString()); }
+			catch (Exception e) { strMsg = JString.ReplaceAll(e.Message); }
 			return JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(','));
 		}
 		/// <summary>
@@ -609,7 +609,7 @@ namespace AppYlfn
 				{
 					if (jbzl.zc_sm == "" || jbzl.zc_sm == null)
 					{
-						strMsg = "转出原因不能为空"; ;
+						strMsg = "转出原因不能为空";
 					}
 					else
 					{
@@ -639,7 +639,7 @@ namespace AppYlfn
 					}
 				}
 			}
-			catch (Exception e) { strMsg = JString.ReplaceAll(e.Message.ToString()); }
+			catch (Exception e) { strMsg = JString.ReplaceAll(e.Message); }
 			return JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(','));
 		}
 		/// <summary>
@@ -698,7 +698,7 @@ namespace AppYlfn
 					}
 				}
 			}
-			catch (Exception e) { strMsg = JString.ReplaceAll(e.Message.ToString()); }
+			catch (Exception e) { strMsg = JString.ReplaceAll(e.Message); }
 			return JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(','));
 		}
 		#endregion
