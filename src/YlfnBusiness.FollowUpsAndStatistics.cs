@@ -297,8 +297,7 @@ namespace AppYlfn
                         ("  and gldwid='" + EscapeSqlLiteral(jgId) + "' ") + filter + " order by sfb.sfrq desc";
                     DataTable dt = DbHelper.Query(strSql).Tables[0];
                     dt.Dispose();
-                    JArray jar = new JArray();
-                    jar = JArray.Parse(JsonHelper.SerializeObject(dt));
+                    JArray jar = JArray.Parse(JsonHelper.SerializeObject(dt));
                     json.Append(JsonHelper.SerializeObject(jar));
                     strMsg = "查询成功";
                     strCode = StatusCode._200;
@@ -384,8 +383,7 @@ namespace AppYlfn
                         ".dbo.vw_ylfn_sfb_cx sfb where 1=1 " + filter + " order by sfrq desc";
                     DataTable dt = DbHelper.Query(strSql, new SqlParameter("@yhid", yhId)).Tables[0];
                     dt.Dispose();
-                    JArray jar = new JArray();
-                    jar = JArray.Parse(JsonHelper.SerializeObject(dt));
+                    JArray jar = JArray.Parse(JsonHelper.SerializeObject(dt));
                     json.Append(JsonHelper.SerializeObject(jar));
                     strMsg = "查询成功";
                     strCode = StatusCode._200;

@@ -157,8 +157,7 @@ namespace AppYlfn
                           + " and zdjl.js_qr = 0 and   zdjl.type = 'zd' and yd.ryid ='" + EscapeSqlLiteral(Operator.ryid) + "'";
                 DataTable dt = JDBGeneral.DbHelper.Query(strSql).Tables[0];
                 dt.Dispose();
-                JArray array = new JArray();
-                array = JArray.Parse(JGeneral.JsonHelper.SerializeObject(dt));
+                JArray array = JArray.Parse(JGeneral.JsonHelper.SerializeObject(dt));
                 json.Append(JGeneral.JsonHelper.SerializeObject(array));
                 strCode = JGeneral.StatusCode._200;
                 strMsg = "获取成功";
@@ -187,8 +186,7 @@ namespace AppYlfn
                           + " and zdjl.js_qr = 0 and   zdjl.type = 'zr' and yd.ryid ='" + EscapeSqlLiteral(Operator.ryid) + "'";
                 DataTable dt = JDBGeneral.DbHelper.Query(strSql).Tables[0];
                 dt.Dispose();
-                JArray array = new JArray();
-                array = JArray.Parse(JGeneral.JsonHelper.SerializeObject(dt));
+                JArray array = JArray.Parse(JGeneral.JsonHelper.SerializeObject(dt));
                 json.Append(JGeneral.JsonHelper.SerializeObject(array));
                 strCode = JGeneral.StatusCode._200;
                 strMsg = "获取成功";
@@ -207,8 +205,7 @@ namespace AppYlfn
         {
             try
             {
-                List<db.sj_ylfn_jbzl> list = new List<db.sj_ylfn_jbzl>();
-                list = dbll.bSjylfnjbzl.GetModelFilter(Operator.yhid, " and zc=1");
+                List<db.sj_ylfn_jbzl> list = dbll.bSjylfnjbzl.GetModelFilter(Operator.yhid, " and zc=1");
                 json.Append(JGeneral.JsonHelper.SerializeObject(list));
                 strCode = JGeneral.StatusCode._200;
                 strMsg = "获取成功";
@@ -402,8 +399,7 @@ namespace AppYlfn
             {
                 strMsg = JGeneral.JString.ReplaceAll(ex.Message);
             }
-            var result = JGeneral.JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(','));
-            return result;
+            return JGeneral.JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(','));
         }
         /// <summary>
         /// 孕期管理实体赋值
@@ -514,8 +510,7 @@ namespace AppYlfn
             {
                 strMsg = JGeneral.JString.ReplaceAll(e.Message);
             }
-            var result = JGeneral.JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(','));
-            return result;
+            return JGeneral.JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(','));
         }
         /// <summary>
         /// 终止管理
@@ -565,8 +560,7 @@ namespace AppYlfn
             {
                 strMsg = JGeneral.JString.ReplaceAll(e.Message);
             }
-            var result = JGeneral.JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(','));
-            return result;
+            return JGeneral.JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(','));
         }
         /// <summary>
         /// 终止孕期管理
@@ -625,8 +619,7 @@ namespace AppYlfn
             {
                 strMsg = JGeneral.JString.ReplaceAll(e.Message);
             }
-            var result = JGeneral.JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(','));
-            return result;
+            return JGeneral.JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(','));
         }
         /// <summary>
         /// 批量标记已建档
@@ -686,8 +679,7 @@ namespace AppYlfn
                 strMsg = JGeneral.JString.ReplaceAll(e.Message);
             }
 
-            var result = JGeneral.JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(','));
-            return result;
+            return JGeneral.JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(','));
         }
     }
 }

@@ -70,8 +70,7 @@ namespace AppYlfn
             }
             // The trailing comma is trimmed from the accumulated JSON before it is wrapped in the
             // reply.
-            string callbackStr = JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(','));
-            return callbackStr;
+            return JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(','));
         }
         /// <summary>
         /// 删除孕期筛查记录
@@ -114,8 +113,7 @@ namespace AppYlfn
             {
                 strMsg = JString.ReplaceAll(ce.Message);
             }
-            string callbackStr = JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(','));
-            return callbackStr;
+            return JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(','));
         }
         /// <summary>
         /// 获取孕期筛查随访记录列表
@@ -208,8 +206,7 @@ namespace AppYlfn
                        "* from " + DbHelper._FN + ".dbo.vw_yqgl_sfb_cx sfb where 1=1 " + where + " order by sfrq desc";
                     DataTable dt = DbHelper.Query(sql, new System.Data.SqlClient.SqlParameter("@yhid", yhid)).Tables[0];
                     dt.Dispose();
-                    JArray jarry = new JArray();
-                    jarry = JArray.Parse(JsonHelper.SerializeObject(dt));
+                    JArray jarry = JArray.Parse(JsonHelper.SerializeObject(dt));
                     json.Append(JsonHelper.SerializeObject(jarry));
                     strMsg = "查询成功";
                     strCode = StatusCode._200;
@@ -220,8 +217,7 @@ namespace AppYlfn
             {
                 strMsg = JString.ReplaceAll(ce.Message);
             }
-            string callbackStr = JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(','));
-            return callbackStr;
+            return JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(','));
         }
         public string AddYqscSfjl()
         {
@@ -406,8 +402,7 @@ namespace AppYlfn
                                             purl = tok["url"].ToString();
                                         }
 
-                                        string url = JString.Base64toHttpUrl(request, purl, photo.sjid, "Ylfnsf");
-                                        photo.url = url;
+                                        photo.url = JString.Base64toHttpUrl(request, purl, photo.sjid, "Ylfnsf");
                                         photo.cjrq = DateTime.Now;
                                         photo.cjr = xm;
                                         photo.cjrid = ryid;
@@ -432,8 +427,7 @@ namespace AppYlfn
                                         purl1 = tok["url"].ToString();
                                     }
 
-                                    string url1 = JString.Base64toHttpUrl(request, purl1, photo.sjid, "YqscSf");
-                                    photo.url = url1;
+                                    photo.url = JString.Base64toHttpUrl(request, purl1, photo.sjid, "YqscSf");
                                     photo.cjrq = DateTime.Now;
                                     photo.cjr = xm;
                                     photo.cjrid = ryid;
@@ -474,8 +468,7 @@ namespace AppYlfn
                 strMsg = JString.ReplaceAll(ce.Message);
             }
 
-            string callbackStr = JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(','));
-            return callbackStr;
+            return JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(','));
         }
         /// <summary>
         /// 编辑孕期筛查随访记录
@@ -575,8 +568,7 @@ namespace AppYlfn
                                         purl = tok["url"].ToString();
                                     }
 
-                                    string url = JString.Base64toHttpUrl(request, purl, photo.sjid, "Ylfnsf");
-                                    photo.url = url;
+                                    photo.url = JString.Base64toHttpUrl(request, purl, photo.sjid, "Ylfnsf");
                                     photo.cjrq = DateTime.Now;
                                     photo.cjr = xm;
                                     photo.cjrid = ryid;
@@ -618,8 +610,7 @@ namespace AppYlfn
                 strMsg = JString.ReplaceAll(ce.Message);
             }
 
-            string callbackStr = JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(','));
-            return callbackStr;
+            return JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(','));
         }
         /// <summary>
         /// 删除随访记录
@@ -649,8 +640,7 @@ namespace AppYlfn
             {
                 strMsg = JString.ReplaceAll(ce.Message);
             }
-            string callbackStr = JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(','));
-            return callbackStr;
+            return JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(','));
         }
         /// <summary>
         /// 验证是否通过

@@ -218,8 +218,7 @@ namespace AppYlfn
                     string sql = "select grxx.grid,grxx.xm,grxx.sfz_lx,grxx.sfz_hm,grxx.csrq as csrq,sfb.*,yytz.*,jbzl.yqid,jbzl.lxdh,(select count(*) from  " + DbHelper._PH + ".dbo.sj_photo_sfdj  where dybid=sfb.sjid) as imgs from " + DbHelper._FN + ".dbo.sj_fybj_grxx grxx  inner join " + DbHelper._FN + ".dbo.sj_yqgl_jbzl jbzl on grxx.grid=jbzl.grid inner join  " + DbHelper._FN + ".dbo.sj_yqgl_sfb sfb on jbzl.yqid = sfb.dybid  inner join " + DbHelper._FN + ".dbo.sj_fybj_yytz yytz on sfb.sjid=yytz.dybid  and jbzl.zt=0 and grxx.zt=0  and  sfb.zt=0  and yytz.zt=0 and sfb.yhid='" + yhid + "'" + whereSql + " order by sfb.sfrq desc";
                     DataTable dt = DbHelper.Query(sql).Tables[0];
                     dt.Dispose();
-                    JArray res = new JArray();
-                    res = JArray.Parse(JsonHelper.SerializeObject(dt));
+                    JArray res = JArray.Parse(JsonHelper.SerializeObject(dt));
                     json.Append(JsonHelper.SerializeObject(res));
                     strMsg = "查询成功";
                     strCode = StatusCode._200;
@@ -327,9 +326,8 @@ namespace AppYlfn
                                 {
                                     url = item["url"].ToString();
                                 }
-                                string url2 = JString.Base64toHttpUrl(request, url,
+                                photoModel.url = JString.Base64toHttpUrl(request, url,
                               photoModel.sjid, "Ylfnsf");
-                                photoModel.url = url2;
                                 photoModel.cjrq = DateTime.Now;
                                 photoModel.cjr = rymc;
                                 photoModel.cjrid = ryid;

@@ -160,8 +160,7 @@ namespace AppYlfn
             {
                 strMsg = JString.ReplaceAll(ex.Message);
             }
-            string strJson = JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(','));
-            return strJson;
+            return JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(','));
         }
 
         //转档
@@ -319,8 +318,7 @@ namespace AppYlfn
             {
                 strMsg = JString.ReplaceAll(ex.Message);
             }
-            string strJson = JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(','));
-            return strJson;
+            return JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(','));
 
         }
 
@@ -424,8 +422,7 @@ namespace AppYlfn
             {
                 strMsg = JString.ReplaceAll(ex.Message);
             }
-            string strJson = JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(','));
-            return strJson;
+            return JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(','));
         }
 
         #endregion
@@ -546,8 +543,7 @@ namespace AppYlfn
             {
                 strMsg = JString.ReplaceAll(ex.Message);
             }
-            string strJson = JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(','));
-            return strJson;
+            return JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(','));
         }
 
         //阅读消息提示
@@ -579,8 +575,7 @@ namespace AppYlfn
             {
                 strMsg = JString.ReplaceAll(ex.Message);
             }
-            string strJson = JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(','));
-            return strJson;
+            return JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(','));
         }
 
         //接收,这个是转移
@@ -679,8 +674,7 @@ namespace AppYlfn
             {
                 strMsg = JString.ReplaceAll(ex.Message);
             }
-            string strJson = JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(','));
-            return strJson;
+            return JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(','));
         }
 
         //拒绝接收
@@ -767,8 +761,7 @@ namespace AppYlfn
             {
                 strMsg = JString.ReplaceAll(ex.Message);
             }
-            string strJson = JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(','));
-            return strJson;
+            return JString.CallBackCode(strCode, strMsg, "data", json.ToString().TrimEnd(','));
         }
     }
 }
