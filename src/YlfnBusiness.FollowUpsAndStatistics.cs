@@ -38,7 +38,7 @@ namespace AppYlfn
                     {
                         string yhId = Operator.yhid;
                         string jgId = Operator.dwid;
-                        string czyid = Operator.ryid;
+                        string ryid = Operator.ryid;
                         string czyxm = Operator.xm;
                         dm_xtgl_dwdm jgInfo = dbll.bDmxtgldwdm.GetModel(yhId, jgId);
                         string jgMc = jgInfo.mc;
@@ -83,7 +83,7 @@ namespace AppYlfn
                                 photoSfdj.url = JString.Base64toHttpUrl(request, _temUrl, photoSfdj.sjid, "Ylfnsf");
                                 photoSfdj.cjrq = DateTime.Now;//采集人日期
                                 photoSfdj.cjr = czyxm;//采集人员
-                                photoSfdj.cjrid = czyid;//采集人id
+                                photoSfdj.cjrid = ryid;//采集人id
                                 photoSfdj.dwid = jgId;//单位ID
                                 photoSfdj.zt = 0;
                                 photoSfdj.last_modified = DateTime.Now;
@@ -127,7 +127,7 @@ namespace AppYlfn
                                 yqJbzlModel.djjgid = jgId;//登记机构ID
                                 yqJbzlModel.djjgmc = jgMc;//登记机构名称
                                 yqJbzlModel.djr = czyxm;//登记人
-                                yqJbzlModel.djrid = czyid;//登记人ID
+                                yqJbzlModel.djrid = ryid;//登记人ID
                                 yqJbzlModel.zt = 0;//状态
                                 yqJbzlModel.jd = true;//是否活动
                                 yqJbzlModel.dwid = jgId;//单位ID
@@ -147,7 +147,7 @@ namespace AppYlfn
                                 isInsert = true;
                                 string daId = request["daid"];
                                 string fflx = request["fflx"];
-                                string ffslbfylx = request["ff_lx_bfyy"];
+                                string fflxbfyy = request["ff_lx_bfyy"];
                                 string ffbz = request["ff_bz"];
                                 string lxdh = jbzlmodel.lxdh;
                                 string grid = jbzlmodel.grid;
@@ -156,7 +156,7 @@ namespace AppYlfn
                                 sj_wz_kcb wzModel = dbll.bSjwzkcb.GetModel(Operator.yhid, kcid);
                                 sj_fybj_grxx grxxModel = dbll.bSjfybjgrxx.GetModel(Operator.yhid, grid);
                                 dbll.bSjwzff.wzffSave(Operator, "214", "", "女", "sj_ylfn_sfb",
-                                    sfbmodel.sjid, fflx, ffslbfylx, ffbz, lxdh, grxxModel, null, wzModel,
+                                    sfbmodel.sjid, fflx, fflxbfyy, ffbz, lxdh, grxxModel, null, wzModel,
                                     sl, listSql, listRz);
                             }
                         }
@@ -504,15 +504,15 @@ namespace AppYlfn
                 string _type = request["type"];
                 string _start = request["start"];
                 string _end = request["end"];
-                string _dqfhId = string.Empty;
+                string _dqfhmc = string.Empty;
                 string dqId = dbll.bDmxtglxzdq.GetDqid(request["place"]);
                 dm_xtgl_xzdq _xzModel = dbll.bDmxtglxzdq.GetModel(Operator.yhid, dqId);
                 if (_xzModel != null)
                 {
-                    _dqfhId = _xzModel.dqfhmc;
+                    _dqfhmc = _xzModel.dqfhmc;
                 }
                 string _dz = request["dz"];
-                DataTable dataTable = DbHelper.Query("exec " + DbHelper._FN + ".dbo.proc_ylfn_tjfx '" + EscapeSqlLiteral(_type) + "','" + EscapeSqlLiteral(_start) + "','" + EscapeSqlLiteral(_end) + "','" + _dqfhId + "','" + EscapeSqlLiteral(_dz) + "'").Tables[0];
+                DataTable dataTable = DbHelper.Query("exec " + DbHelper._FN + ".dbo.proc_ylfn_tjfx '" + EscapeSqlLiteral(_type) + "','" + EscapeSqlLiteral(_start) + "','" + EscapeSqlLiteral(_end) + "','" + _dqfhmc + "','" + EscapeSqlLiteral(_dz) + "'").Tables[0];
                 dataTable.Dispose();
                 JArray jar = new JArray();
                 if (dataTable.Rows.Count > 0)
@@ -540,15 +540,15 @@ namespace AppYlfn
                 string _type = request["type"];
                 string _start = request["start"];
                 string _end = request["end"];
-                string _dqfhId = string.Empty;
+                string _dqfhmc = string.Empty;
                 string dqId = dbll.bDmxtglxzdq.GetDqid(request["place"]);
                 dm_xtgl_xzdq _xzModel = dbll.bDmxtglxzdq.GetModel(Operator.yhid, dqId);
                 if (_xzModel != null)
                 {
-                    _dqfhId = _xzModel.dqfhmc;
+                    _dqfhmc = _xzModel.dqfhmc;
                 }
                 string _dz = request["dz"];
-                DataTable dataTable = DbHelper.Query("exec " + DbHelper._FN + ".dbo.proc_yqsc_tjfx '" + EscapeSqlLiteral(_type) + "','" + EscapeSqlLiteral(_start) + "','" + EscapeSqlLiteral(_end) + "','" + _dqfhId + "','" + EscapeSqlLiteral(_dz) + "'").Tables[0];
+                DataTable dataTable = DbHelper.Query("exec " + DbHelper._FN + ".dbo.proc_yqsc_tjfx '" + EscapeSqlLiteral(_type) + "','" + EscapeSqlLiteral(_start) + "','" + EscapeSqlLiteral(_end) + "','" + _dqfhmc + "','" + EscapeSqlLiteral(_dz) + "'").Tables[0];
                 dataTable.Dispose();
                 JArray jar = new JArray();
                 if (dataTable.Rows.Count > 0)

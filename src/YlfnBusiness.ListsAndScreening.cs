@@ -227,8 +227,8 @@ namespace AppYlfn
             {
                 if (dbll.bLoginCzy.AppCheckOperator(Operator, "sj_yqgl_jbzl", "add", ref strCode, ref strMsg))
                 {
-                    bool strCheck = VerificationYqscRequireField();  //判断某个属性是否为空，提示  
-                    if (strCheck)
+                    bool isValid = VerificationYqscRequireField();  //判断某个属性是否为空，提示  
+                    if (isValid)
                     {
                         var yhid = Operator.yhid;
                         var dwid = Operator.dwid;
@@ -246,7 +246,7 @@ namespace AppYlfn
                                 //执行新增操作
                                 db.sj_fybj_grxx grxxModel = new db.sj_fybj_grxx();
                                 db.sj_fybj_grxx_ar ARModel = new db.sj_fybj_grxx_ar();
-                                db.sj_yqgl_jbzl yqendModel = new db.sj_yqgl_jbzl();
+                                db.sj_yqgl_jbzl yqglModel = new db.sj_yqgl_jbzl();
                                 db.sj_ylfn_jbzl jbzlModel = new db.sj_ylfn_jbzl();
                                 if (checkGrxxSfzhm)
                                 {
@@ -278,9 +278,9 @@ namespace AppYlfn
                                     ARModel.last_modified = DateTime.Now;
                                     GrxxArWriteModel(ARModel);
                                 }
-                                yqendModel.yhid = Operator.yhid;
-                                yqendModel.yqid = JDBGeneral.JImportData.GetTableid(Operator.yhid);
-                                yqendModel.grid = grxxModel.grid;
+                                yqglModel.yhid = Operator.yhid;
+                                yqglModel.yqid = JDBGeneral.JImportData.GetTableid(Operator.yhid);
+                                yqglModel.grid = grxxModel.grid;
                                 var yqbh = GetYqglLastYqbh();
                                 var s = "1";
                                 if (string.IsNullOrEmpty(yqbh))
@@ -291,19 +291,19 @@ namespace AppYlfn
                                 {
                                     s = (Convert.ToInt32(yqbh.Substring(10, 6)) + 1).ToString().PadLeft(6, '0');
                                 }
-                                yqendModel.yqbh = Operator.dwid.Substring(0, 6) + DateTime.Now.Year.ToString() + s;
-                                yqendModel.zt = 0;
-                                yqendModel.jd = false;
-                                yqendModel.gl_zz = false;
-                                yqendModel.djjgid = dwid;
+                                yqglModel.yqbh = Operator.dwid.Substring(0, 6) + DateTime.Now.Year.ToString() + s;
+                                yqglModel.zt = 0;
+                                yqglModel.jd = false;
+                                yqglModel.gl_zz = false;
+                                yqglModel.djjgid = dwid;
                                 db.dm_xtgl_dwdm dwdmModel = dbll.bDmxtgldwdm.GetModel(yhid, dwid);
-                                yqendModel.djjgmc = dwdmModel.mc;
-                                yqendModel.djr = xm;
-                                yqendModel.djrid = ryid;
-                                yqendModel.dwid = dwid;
-                                yqendModel.djrq = DateTime.Now;
-                                yqendModel.last_modified = DateTime.Now;
-                                YqglWriteModel(yqendModel, yhid);
+                                yqglModel.djjgmc = dwdmModel.mc;
+                                yqglModel.djr = xm;
+                                yqglModel.djrid = ryid;
+                                yqglModel.dwid = dwid;
+                                yqglModel.djrq = DateTime.Now;
+                                yqglModel.last_modified = DateTime.Now;
+                                YqglWriteModel(yqglModel, yhid);
                                 var sjy_jbzlList = dbll.bSjylfnjbzl.GetModelFilter(yhid, "and grid='" + EscapeSqlLiteral(grxxModel.grid) + "'");
                                 if (sjy_jbzlList.Count == 0)
                                 {
@@ -327,7 +327,7 @@ namespace AppYlfn
                                     var czfs = JGeneral.JString.boolToCzfs(true);
                                     list.Add(dbll.bSjfybjgrxx.AddSql(grxxModel));
                                     list.Add(dbll.bSjfybjgrxxar.AddSql(ARModel));
-                                    list.Add(dbll.bSjyqgljbzl.AddSql(yqendModel));
+                                    list.Add(dbll.bSjyqgljbzl.AddSql(yqglModel));
                                     if (sjy_jbzlList.Count == 0)
                                     {
                                         list.Add(dbll.bSjylfnjbzl.AddSql(jbzlModel));
@@ -338,7 +338,7 @@ namespace AppYlfn
                                     list = new ArrayList();
                                     list.Add(dbll.bRzsjfybjgrxx.WrieteRzSql(grxxModel, Operator, czfs, strMsg));  //登记日志
                                     list.Add(dbll.bRzsjfybjgrxxar.WrieteRzSql(ARModel, Operator, czfs, strMsg));  //登记日志
-                                    list.Add(dbll.bRzsjyqgljbzl.WrieteRzSql(yqendModel, Operator, czfs, strMsg));  //登记日志
+                                    list.Add(dbll.bRzsjyqgljbzl.WrieteRzSql(yqglModel, Operator, czfs, strMsg));  //登记日志
                                     if (sjy_jbzlList.Count == 0)
                                     {
                                         list.Add(dbll.bRzsjylfnjbzl.WrieteRzSql(jbzlModel, Operator, czfs, strMsg));  //登记日志
@@ -350,7 +350,7 @@ namespace AppYlfn
                                     var czfs = JGeneral.JString.boolToCzfs(false);
                                     list.Add(dbll.bSjfybjgrxx.UpdateSql(grxxModel));
                                     list.Add(dbll.bSjfybjgrxxar.UpdateSql(ARModel));
-                                    list.Add(dbll.bSjyqgljbzl.AddSql(yqendModel));
+                                    list.Add(dbll.bSjyqgljbzl.AddSql(yqglModel));
                                     if (sjy_jbzlList.Count == 0)
                                     {
                                         list.Add(dbll.bSjylfnjbzl.AddSql(jbzlModel));
@@ -361,7 +361,7 @@ namespace AppYlfn
                                     list = new ArrayList();
                                     list.Add(dbll.bRzsjfybjgrxx.WrieteRzSql(grxxModel, Operator, czfs, "修改成功"));  //登记日志
                                     list.Add(dbll.bRzsjfybjgrxxar.WrieteRzSql(ARModel, Operator, czfs, "修改成功"));  //登记日志
-                                    list.Add(dbll.bRzsjyqgljbzl.WrieteRzSql(yqendModel, Operator, czfs, strMsg));  //登记日志
+                                    list.Add(dbll.bRzsjyqgljbzl.WrieteRzSql(yqglModel, Operator, czfs, strMsg));  //登记日志
                                     if (sjy_jbzlList.Count == 0)
                                     {
                                         list.Add(dbll.bRzsjylfnjbzl.WrieteRzSql(jbzlModel, Operator, czfs, strMsg));  //登记日志
@@ -452,8 +452,8 @@ namespace AppYlfn
             {
                 if (dbll.bLoginCzy.AppCheckOperator(Operator, "sj_yqgl_jbzl", "edit", ref strCode, ref strMsg))
                 {
-                    bool strCheck = VerificationYqscRequireField();  //判断某个属性是否为空，提示  
-                    if (strCheck)
+                    bool isValid = VerificationYqscRequireField();  //判断某个属性是否为空，提示  
+                    if (isValid)
                     {
                         var yhid = Operator.yhid;
                         var dwid = Operator.dwid;
@@ -473,22 +473,22 @@ namespace AppYlfn
                             ARModel.last_modified = DateTime.Now;
                             GrxxArWriteModel(ARModel);
                         }
-                        var yqendModel = dbll.bSjyqgljbzl.GetModel(yhid, request["yqid"]);
-                        if (yqendModel != null)
+                        var yqglModel = dbll.bSjyqgljbzl.GetModel(yhid, request["yqid"]);
+                        if (yqglModel != null)
                         {
-                            YqglWriteModel(yqendModel, yhid);
-                            yqendModel.last_modified = DateTime.Now;
+                            YqglWriteModel(yqglModel, yhid);
+                            yqglModel.last_modified = DateTime.Now;
                         }
                         list.Add(dbll.bSjfybjgrxx.UpdateSql(grxxModel));
                         list.Add(dbll.bSjfybjgrxxar.UpdateSql(ARModel));
-                        list.Add(dbll.bSjyqgljbzl.UpdateSql(yqendModel));
+                        list.Add(dbll.bSjyqgljbzl.UpdateSql(yqglModel));
                         JDBGeneral.DbHelper.ExecuteSqlTran(list);  //执行数据库
                         strCode = JGeneral.StatusCode._200;
                         strMsg = "修改成功";
                         list = new ArrayList();
                         list.Add(dbll.bRzsjfybjgrxx.WrieteRzSql(grxxModel, Operator, czfs, strMsg));  //登记日志
                         list.Add(dbll.bRzsjfybjgrxxar.WrieteRzSql(ARModel, Operator, czfs, strMsg));  //登记日志
-                        list.Add(dbll.bRzsjyqgljbzl.WrieteRzSql(yqendModel, Operator, czfs, strMsg));  //登记日志
+                        list.Add(dbll.bRzsjyqgljbzl.WrieteRzSql(yqglModel, Operator, czfs, strMsg));  //登记日志
 
                         System.Threading.Tasks.Task task = new System.Threading.Tasks.Task(() =>
                         {

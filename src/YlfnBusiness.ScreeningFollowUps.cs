@@ -262,11 +262,11 @@ namespace AppYlfn
 
                         // The childbearing-age follow-up and its notice are prepared only when the
                         // record is found.
-                        sj_ylfn_jbzl ylfndaid = dbll.bSjylfnjbzl.GetModel(yhid, daid);
-                        if (ylfndaid != null)
+                        sj_ylfn_jbzl ylfnjbzl = dbll.bSjylfnjbzl.GetModel(yhid, daid);
+                        if (ylfnjbzl != null)
                         {
                             isupdate = true;
-                            sj_fybj_grxx grxx = dbll.bSjfybjgrxx.GetModel(yhid, ylfndaid.grid);
+                            sj_fybj_grxx grxx = dbll.bSjfybjgrxx.GetModel(yhid, ylfnjbzl.grid);
                             ylfnsf.yhid = yhid;
                             ylfnsf.sjid = JImportData.GetTableid(yhid);
                             ylfnsf.dyb = "sj_ylfn_jbzl";
@@ -291,7 +291,7 @@ namespace AppYlfn
                             tz.dyb = "sj_ylfn_sfb";
                             tz.dybid = ylfnsf.sjid;
                             tz.yyfl = "育龄妇女随访预约";
-                            tz.daid = ylfndaid.daid;
+                            tz.daid = ylfnjbzl.daid;
                             tz.yyrq = request["yyrq"] == null ? tz.yyrq : JString.GMTToLocal(request["yyrq"]);
                             // New notices default to a morning slot and a gestation-week unit.
                             // Interval and weekday fields are zero.
@@ -383,7 +383,7 @@ namespace AppYlfn
                                 foreach (JToken tok in jsonlist)
                                 {
                                     sj_photo_sfdj photo = new sj_photo_sfdj();
-                                    if (ylfndaid != null)
+                                    if (ylfnjbzl != null)
                                     {
                                         photo.sjid = JDBGeneral.JImportData.GetTableid(yhid);
                                         photo.dyb = "sj_ylfn_sfb";
@@ -440,7 +440,7 @@ namespace AppYlfn
                             }
                         }
 
-                        if (ylfndaid != null)
+                        if (ylfnjbzl != null)
                         {
                             listExsql.Add(dbll.bSjylfnsfb.AddSql(ylfnsf));
                         }

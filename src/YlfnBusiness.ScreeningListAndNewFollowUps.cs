@@ -143,42 +143,37 @@ namespace AppYlfn
                     glzzSql += " and gl_zz=0";
                 }
                 JObject res = new JObject();
-                JArray jaList = new JArray();
-                string sql = "select  ROW_NUMBER()over(order by djrq desc) as xh,* from  " + DbHelper._FN + ".dbo.vw_yqgl_jbzl_cx where 1=1 and    GETDATE()<=DATEADD(DAY,+30,ycq) " + glzzSql + strSql + " order by djrq desc";
-                DataTable dt = DbHelper.Query(sql).Tables[0];
-                dt.Dispose();
-                jaList = JArray.Parse(JsonHelper.SerializeObject(dt));
-                res.Add("zgdata", jaList);
+                string zgSql = "select  ROW_NUMBER()over(order by djrq desc) as xh,* from  " + DbHelper._FN + ".dbo.vw_yqgl_jbzl_cx where 1=1 and    GETDATE()<=DATEADD(DAY,+30,ycq) " + glzzSql + strSql + " order by djrq desc";
+                DataTable zgdt = DbHelper.Query(zgSql).Tables[0];
+                zgdt.Dispose();
+                JArray zgArray = JArray.Parse(JsonHelper.SerializeObject(zgdt));
+                res.Add("zgdata", zgArray);
 
                 if (request["zt"] == null)
                 {
-                    JArray jaList1 = new JArray();
-                    string sql1 = "select  ROW_NUMBER()over(order by djrq desc) as xh,* from  " + DbHelper._FN + ".dbo.vw_yqgl_jbzl_cx  left join " + DbHelper._FN + ".dbo.sj_yqgl_sfb sfb on yqid = sfb.dybid  left join  " + DbHelper._FN + ".dbo.sj_fybj_yytz yytz on sfb.sjid=yytz.dybid where (sfb.dybid is null or   sfb.sfrq=(select max(sfrq) from  " + DbHelper._FN + ".dbo.sj_yqgl_sfb where dybid=yqid and yytz.yyrq<getdate()))  and gl_zz=0  " + strSql + " order by djrq desc";
-                    DataTable dt1 = DbHelper.Query(sql1).Tables[0];
-                    dt.Dispose();
-                    jaList1 = JArray.Parse(JsonHelper.SerializeObject(dt1));
-                    res.Add("dsfdata", jaList1);
+                    string dsfSql = "select  ROW_NUMBER()over(order by djrq desc) as xh,* from  " + DbHelper._FN + ".dbo.vw_yqgl_jbzl_cx  left join " + DbHelper._FN + ".dbo.sj_yqgl_sfb sfb on yqid = sfb.dybid  left join  " + DbHelper._FN + ".dbo.sj_fybj_yytz yytz on sfb.sjid=yytz.dybid where (sfb.dybid is null or   sfb.sfrq=(select max(sfrq) from  " + DbHelper._FN + ".dbo.sj_yqgl_sfb where dybid=yqid and yytz.yyrq<getdate()))  and gl_zz=0  " + strSql + " order by djrq desc";
+                    DataTable dsfdt = DbHelper.Query(dsfSql).Tables[0];
+                    dsfdt.Dispose();
+                    JArray dsfArray = JArray.Parse(JsonHelper.SerializeObject(dsfdt));
+                    res.Add("dsfdata", dsfArray);
 
-                    JArray jaList2 = new JArray();
-                    string sql2 = "select  ROW_NUMBER()over(order by djrq desc) as xh,* from  " + DbHelper._FN + ".dbo.vw_yqgl_jbzl_cx where 1=1  and (DATEDIFF(dd,mcyj, getdate())/7)>13 and jd=0 and gl_zz=0   " + strSql + " order by djrq desc";
-                    DataTable dt2 = DbHelper.Query(sql2).Tables[0];
-                    dt.Dispose();
-                    jaList2 = JArray.Parse(JsonHelper.SerializeObject(dt2));
-                    res.Add("djddata", jaList2);
+                    string djdSql = "select  ROW_NUMBER()over(order by djrq desc) as xh,* from  " + DbHelper._FN + ".dbo.vw_yqgl_jbzl_cx where 1=1  and (DATEDIFF(dd,mcyj, getdate())/7)>13 and jd=0 and gl_zz=0   " + strSql + " order by djrq desc";
+                    DataTable djddt = DbHelper.Query(djdSql).Tables[0];
+                    djddt.Dispose();
+                    JArray djdArray = JArray.Parse(JsonHelper.SerializeObject(djddt));
+                    res.Add("djddata", djdArray);
 
-                    JArray jaList3 = new JArray();
-                    string sql3 = "select  ROW_NUMBER()over(order by djrq desc) as xh,* from  " + DbHelper._FN + ".dbo.vw_yqgl_jbzl_cx where 1=1 and  gl_zz=0 and GETDATE()>=DATEADD(DAY,+30,ycq)  " + strSql + " order by djrq desc";
-                    DataTable dt3 = DbHelper.Query(sql3).Tables[0];
-                    dt.Dispose();
-                    jaList3 = JArray.Parse(JsonHelper.SerializeObject(dt3));
-                    res.Add("ycyqdata", jaList3);
+                    string ycyqSql = "select  ROW_NUMBER()over(order by djrq desc) as xh,* from  " + DbHelper._FN + ".dbo.vw_yqgl_jbzl_cx where 1=1 and  gl_zz=0 and GETDATE()>=DATEADD(DAY,+30,ycq)  " + strSql + " order by djrq desc";
+                    DataTable ycyqdt = DbHelper.Query(ycyqSql).Tables[0];
+                    ycyqdt.Dispose();
+                    JArray ycyqArray = JArray.Parse(JsonHelper.SerializeObject(ycyqdt));
+                    res.Add("ycyqdata", ycyqArray);
 
-                    JArray jaList4 = new JArray();
-                    string sql4 = "select  ROW_NUMBER()over(order by djrq desc) as xh,* from  " + DbHelper._FN + ".dbo.vw_yqgl_jbzl_cx where 1=1 and gl_zz=1 " + strSql + " order by djrq desc";
-                    DataTable dt4 = DbHelper.Query(sql4).Tables[0];
-                    dt.Dispose();
-                    jaList4 = JArray.Parse(JsonHelper.SerializeObject(dt4));
-                    res.Add("zzgldata", jaList4);
+                    string zzglSql = "select  ROW_NUMBER()over(order by djrq desc) as xh,* from  " + DbHelper._FN + ".dbo.vw_yqgl_jbzl_cx where 1=1 and gl_zz=1 " + strSql + " order by djrq desc";
+                    DataTable zzgldt = DbHelper.Query(zzglSql).Tables[0];
+                    zzgldt.Dispose();
+                    JArray zzglArray = JArray.Parse(JsonHelper.SerializeObject(zzgldt));
+                    res.Add("zzgldata", zzglArray);
                 }
                 json.Append(JsonHelper.SerializeObject(res));
                 strCode = StatusCode._200;
@@ -279,8 +274,8 @@ namespace AppYlfn
                         sfb.sfyyid = dwid;
                         sfb.sfyy = dwmc;
                         sfb.sfysid = request["sfysid"];
-                        dm_xtgl_dw_rydm dwdmryModle = bDmxtgldwrydm.GetModel(yhid, sfb.sfysid);
-                        sfb.sfys = dwdmryModle.xm;
+                        dm_xtgl_dw_rydm sfysModel = bDmxtgldwrydm.GetModel(yhid, sfb.sfysid);
+                        sfb.sfys = sfysModel.xm;
                         sfb.yqdj = request["yqdj"] == null ? sfb.yqdj : Convert.ToBoolean(request["yqdj"]);
                         sfb.dwid = dwid;
                         sfb.zt = 0;
@@ -349,17 +344,17 @@ namespace AppYlfn
                             jbzl.yhid=Operator.yhid;
                             jbzl.yqid = JImportData.GetTableid(Operator.yhid);
                             jbzl.grid = ylfnjbzlModel.grid;
-                            string prefix = GetYqglLastYqbh();
-                            string yqbh = "1";
-                            if (string.IsNullOrEmpty(prefix))
+                            string yqbh = GetYqglLastYqbh();
+                            string lsh = "1";
+                            if (string.IsNullOrEmpty(yqbh))
                             {
-                                yqbh = yqbh.PadLeft(6, '0');
+                                lsh = lsh.PadLeft(6, '0');
                             }
                             else
                             {
-                                yqbh = (Convert.ToInt32(prefix.Substring(10, 6)) + 1).ToString().PadLeft(6, '0');
+                                lsh = (Convert.ToInt32(yqbh.Substring(10, 6)) + 1).ToString().PadLeft(6, '0');
                             }
-                            jbzl.yqbh = (Operator.dwid.Substring(0, 6) + DateTime.Now.Year.ToString() + yqbh);
+                            jbzl.yqbh = (Operator.dwid.Substring(0, 6) + DateTime.Now.Year.ToString() + lsh);
                             if (ycfModelList.Count > 0)
                             {
                                 jbzl.hyjh = "计划内";
@@ -437,7 +432,7 @@ namespace AppYlfn
                             {
                                 bSjwzffsf.SfSave(Operator, sfb.sjid, ylfnjbzlModel.grid, "sj_ylfn_jbzl", ylfnjbzlModel.daid, sfb.sffs, sfb.sfsm);
                             }
-                            Task t2 = new Task(() =>
+                            Task task = new Task(() =>
                             {
                                 try
                                 {
@@ -448,13 +443,13 @@ namespace AppYlfn
                                     bRzexcption.WriteExcption("AddYlfnSfjl", ex, Operator);
                                 }
                             });
-                            t2.Start();
+                            task.Start();
                         }
                         else
                         {
                             bSjylfnsfb.Add(sfb);
                             bSjfybjyytz.Add(yytz);
-                            Task t3 = new Task(() =>
+                            Task task = new Task(() =>
                             {
                                 try
                                 {
@@ -465,7 +460,7 @@ namespace AppYlfn
                                     bRzexcption.WriteExcption("AddYlfnSfjl", ex, Operator);
                                 }
                             });
-                            t3.Start();
+                            task.Start();
                         }
                         strMsg = "新增成功";
                         strCode = StatusCode._200;
@@ -533,8 +528,8 @@ namespace AppYlfn
                     ArrayList strSqls = new ArrayList();
                     List<sj_ylfn_jbzl> listModel = new List<sj_ylfn_jbzl>();
                     ArrayList listRz = new ArrayList();
-                    JArray lyqid = JArray.Parse(strParams);
-                    foreach (JToken jt in lyqid)
+                    JArray ja = JArray.Parse(strParams);
+                    foreach (JToken jt in ja)
                     {
                         sj_ylfn_sfb sfb = new sj_ylfn_sfb();
                         sfb.yhid = Operator.yhid;
@@ -558,7 +553,7 @@ namespace AppYlfn
                     DbHelper.ExecuteSqlTran(strSqls);
                     strMsg = "批量随访成功";
                     strCode = StatusCode._200;
-                    Task t2 = new Task(() =>
+                    Task task = new Task(() =>
                     {
                         try
                         {
@@ -569,7 +564,7 @@ namespace AppYlfn
                             bRzexcption.WriteExcption("YlfnBatchZc", ex, Operator);
                         }
                     });
-                    t2.Start();
+                    task.Start();
                 }
             }
             catch (Exception ex)

@@ -23,9 +23,9 @@ namespace AppYlfn
 		private string strCode = string.Empty;
 		private string strMsg = string.Empty;
 		private StringBuilder json = new StringBuilder();
-		public YlfnBusiness(HttpRequest res, object _Czy)
+		public YlfnBusiness(HttpRequest req, object _Czy)
 		{
-			request = res;
+			request = req;
 			strCode = StatusCode._400;
 			strMsg = string.Empty;
 			Operator = bLoginCzy.LoadCzy(request["czyid"], request["czy_ksid"]);
@@ -43,8 +43,8 @@ namespace AppYlfn
 			{
 				if (bLoginCzy.AppCheckOperator(Operator, "sj_ylfn_jbzl", "add", ref strCode, ref strMsg))
 				{
-					bool b1 = false;
-					bool b2 = false;
+					bool isNewYlfn = false;
+					bool isNewGrxx = false;
 
 					string yhid = Operator.yhid;
 					string dwid = Operator.dwid;
@@ -53,19 +53,19 @@ namespace AppYlfn
 					ArrayList list = new ArrayList();
 					if (request["sfz_hm"] != "")
 					{
-						b1 = CheckYlfnData(request["sfz_hm"]);//判断育龄妇女档案存不存在
-						b2 = CheckGrxxData(request["sfz_hm"]);//判断个人信息存不存在
-						if (b1)
+						isNewYlfn = CheckYlfnData(request["sfz_hm"]);//判断育龄妇女档案存不存在
+						isNewGrxx = CheckGrxxData(request["sfz_hm"]);//判断个人信息存不存在
+						if (isNewYlfn)
 						{
 							sj_fybj_grxx grxx = new sj_fybj_grxx();
 							sj_fybj_grxx_ar grxxar = new sj_fybj_grxx_ar();
 							sj_ylfn_jbzl jbzl = new sj_ylfn_jbzl();
-							bool isFalg = VerifyRequiredField();
-							if (isFalg)
+							bool isValid = VerifyRequiredField();
+							if (isValid)
 							{
 								#region 个人信息
 								//不存在时添加个人信息
-								if (b2)
+								if (isNewGrxx)
 								{
 									grxx.yhid = yhid;
 									grxx.grid = JImportData.GetTableid(yhid);
@@ -106,7 +106,7 @@ namespace AppYlfn
 								jbzl.last_modified = DateTime.Now;
 								YlfnJbzlWriteModel(jbzl);
 								//返回信息 及 日志记录
-								if (b2)
+								if (isNewGrxx)
 								{
 									string czfs = JString.boolToCzfs(true);
 									list.Add(bSjfybjgrxx.AddSql(grxx));
@@ -181,8 +181,8 @@ namespace AppYlfn
 					string ryid = Operator.ryid;
 					string czyxm = Operator.xm;
 
-					bool isFalg = VerifyRequiredField();
-					if (isFalg)
+					bool isValid = VerifyRequiredField();
+					if (isValid)
 					{
 						ArrayList list = new ArrayList();
 						//修改个人信息
@@ -290,23 +290,23 @@ namespace AppYlfn
 			model.gj = (request["gj"] == null) ? (model.gj) : (Convert.ToString(request["gj"]));
 			model.mz = (request["mz"] == null) ? (model.mz) : (Convert.ToString(request["mz"]));
 			string hkdz_arrdqid = (request["hkdz_arrdqid"] == null) ? (model.hkdz_arrdqid) : (Convert.ToString(request["hkdz_arrdqid"]));
-			string tdid = bDmxtglxzdq.GetDqid(hkdz_arrdqid);
-			dm_xtgl_xzdq chkdzArr = bDmxtglxzdq.GetModel(Operator.yhid, tdid);
-			if (chkdzArr != null)
+			string dqid = bDmxtglxzdq.GetDqid(hkdz_arrdqid);
+			dm_xtgl_xzdq hkdzDq = bDmxtglxzdq.GetModel(Operator.yhid, dqid);
+			if (hkdzDq != null)
 			{
-				model.hkdz_arrdqid = chkdzArr.arrdqid;
-				model.hkdz_dqid = chkdzArr.dqid;
-				model.hkdz_dqfhmc = chkdzArr.dqfhmc;
+				model.hkdz_arrdqid = hkdzDq.arrdqid;
+				model.hkdz_dqid = hkdzDq.dqid;
+				model.hkdz_dqfhmc = hkdzDq.dqfhmc;
 			}
 			model.hkdz_mx = (request["hkdz_mx"] == null) ? (model.hkdz_mx) : (Convert.ToString(request["hkdz_mx"]));
 			string jtzz_arrdqid = (request["jtzz_arrdqid"] == null) ? (model.jtzz_arrdqid) : (Convert.ToString(request["jtzz_arrdqid"]));
-			tdid = bDmxtglxzdq.GetDqid(jtzz_arrdqid);
-			dm_xtgl_xzdq cjzzArr = bDmxtglxzdq.GetModel(Operator.yhid, tdid);
-			if (cjzzArr != null)
+			dqid = bDmxtglxzdq.GetDqid(jtzz_arrdqid);
+			dm_xtgl_xzdq jtzzDq = bDmxtglxzdq.GetModel(Operator.yhid, dqid);
+			if (jtzzDq != null)
 			{
-				model.jtzz_arrdqid = cjzzArr.arrdqid;
-				model.jtzz_dqid = cjzzArr.dqid;
-				model.jtzz_dqfhmc = cjzzArr.dqfhmc;
+				model.jtzz_arrdqid = jtzzDq.arrdqid;
+				model.jtzz_dqid = jtzzDq.dqid;
+				model.jtzz_dqfhmc = jtzzDq.dqfhmc;
 			}
 			model.jtzz_mx = (request["jtzz_mx"] == null) ? (model.jtzz_mx) : (Convert.ToString(request["jtzz_mx"]));
 		}
@@ -330,13 +330,13 @@ namespace AppYlfn
 			model.gj = (request["ar_gj"] == null) ? (model.gj) : (Convert.ToString(request["ar_gj"]));
 			model.mz = (request["ar_mz"] == null) ? (model.mz) : (Convert.ToString(request["ar_mz"]));
 			string hkdz_arrdqid = (request["ar_hkdz_arrdqid"] == null) ? (model.hkdz_arrdqid) : (Convert.ToString(request["ar_hkdz_arrdqid"]));
-			string tdid = bDmxtglxzdq.GetDqid(hkdz_arrdqid);
-			dm_xtgl_xzdq chkdzArr = bDmxtglxzdq.GetModel(Operator.yhid, tdid);
-			if (chkdzArr != null)
+			string dqid = bDmxtglxzdq.GetDqid(hkdz_arrdqid);
+			dm_xtgl_xzdq hkdzDq = bDmxtglxzdq.GetModel(Operator.yhid, dqid);
+			if (hkdzDq != null)
 			{
-				model.hkdz_arrdqid = chkdzArr.arrdqid;
-				model.hkdz_dqid = chkdzArr.dqid;
-				model.hkdz_dqfhmc = chkdzArr.dqfhmc;
+				model.hkdz_arrdqid = hkdzDq.arrdqid;
+				model.hkdz_dqid = hkdzDq.dqid;
+				model.hkdz_dqfhmc = hkdzDq.dqfhmc;
 			}
 			model.hkdz_mx = (request["ar_hkdz_mx"] == null) ? (model.hkdz_mx) : (Convert.ToString(request["ar_hkdz_mx"]));
 		}
@@ -443,7 +443,7 @@ namespace AppYlfn
 			{
 				dqnl = (request["dqnl"] == null) ? 0 : Convert.ToInt32(request["dqnl"]);
 			}
-			bool isFalg = false;
+			bool isValid = false;
 			if (string.IsNullOrEmpty(request["xm"]))
 			{
 				strMsg = "姓名不能为空";
@@ -486,9 +486,9 @@ namespace AppYlfn
 			}
 			else
 			{
-				isFalg = true;
+				isValid = true;
 			}
-			return isFalg;
+			return isValid;
 		}
 		#endregion
 		#region 结案转出
