@@ -120,8 +120,8 @@ namespace AppYlfn
                                 }
                                 else
                                 {
-                                    yqJbzlModel.hyjh = request["hyjh"] == null ? yqJbzlModel.hyjh : Convert.ToString(request["hyjh"]);//是否计划内
-                                    yqJbzlModel.djfs = request["djfs"] == null ? yqJbzlModel.djfs : Convert.ToString(request["djfs"]);//登记方式
+                                    yqJbzlModel.hyjh = request["hyjh"] == null ? yqJbzlModel.hyjh : request["hyjh"];//是否计划内
+                                    yqJbzlModel.djfs = request["djfs"] == null ? yqJbzlModel.djfs : request["djfs"];//登记方式
                                     yqJbzlModel.jhw_bl = request["jhw_bl"] == null ? yqJbzlModel.jhw_bl : Convert.ToBoolean(request["jhw_bl"]);//是否计划外
                                 }
                                 yqJbzlModel.djjgid = jgId;//登记机构ID

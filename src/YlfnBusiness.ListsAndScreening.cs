@@ -408,20 +408,20 @@ namespace AppYlfn
         /// <param name="yhid"></param>
         private void YqglWriteModel(db.sj_yqgl_jbzl model, string yhid)
         {
-            model.xm = request["xm"] == null ? model.xm : Convert.ToString(request["xm"]);//姓名
-            model.lxdh = request["lxdh"] == null ? model.lxdh : Convert.ToString(request["lxdh"]);
+            model.xm = request["xm"] == null ? model.xm : request["xm"];//姓名
+            model.lxdh = request["lxdh"] == null ? model.lxdh : request["lxdh"];
             model.yc = request["yc"] == null ? model.yc : Convert.ToByte(request["yc"]);
             model.cc = request["cc"] == null ? model.cc : Convert.ToByte(request["cc"]);
             model.mcyj = request["mcyj"] == null ? model.mcyj : JGeneral.JString.GMTToLocal(request["mcyj"]);
             model.ycq = request["ycq"] == null ? model.ycq : JGeneral.JString.GMTToLocal(request["ycq"]);
-            model.hyjh = request["hyjh"] == null ? model.hyjh : Convert.ToString(request["hyjh"]);
+            model.hyjh = request["hyjh"] == null ? model.hyjh : request["hyjh"];
             model.jhw_bl = string.IsNullOrEmpty(request["jhw_bl"]) ? model.jhw_bl : Convert.ToBoolean(request["jhw_bl"]);
             model.gwyq = string.IsNullOrEmpty(request["gwyq"]) ? model.gwyq : Convert.ToBoolean(request["gwyq"]);
-            model.yxjdyyid = request["yxjdyyid"] == null ? model.yxjdyyid : Convert.ToString(request["yxjdyyid"]);
+            model.yxjdyyid = request["yxjdyyid"] == null ? model.yxjdyyid : request["yxjdyyid"];
             db.dm_xtgl_dwdm dwdmModel = dbll.bDmxtgldwdm.GetModel(yhid, model.yxjdyyid);
             model.yxjdyy = dwdmModel == null ? model.yxjdyy : dwdmModel.mc;
-            model.djfs = request["djfs"] == null ? model.djfs : Convert.ToString(request["djfs"]);
-            model.rsfs = request["rsfs"] == null ? model.rsfs : Convert.ToString(request["rsfs"]);
+            model.djfs = request["djfs"] == null ? model.djfs : request["djfs"];
+            model.rsfs = request["rsfs"] == null ? model.rsfs : request["rsfs"];
         }
 
         /// <summary>

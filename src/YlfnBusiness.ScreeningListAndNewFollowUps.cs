@@ -360,16 +360,16 @@ namespace AppYlfn
                                 jbzl.hyjh = "计划内";
                                 jbzl.djfs = "采集";
                                 jbzl.jhw_bl = false;
-                                jbzl.yxjdyyid = request["yxjdyyid"] == null ? jbzl.yxjdyyid : Convert.ToString(request["yxjdyyid"]);
-                                jbzl.yxjdyy = request["jdyy"] == null ? jbzl.yxjdyy : Convert.ToString(request["jdyy"]);
+                                jbzl.yxjdyyid = request["yxjdyyid"] == null ? jbzl.yxjdyyid : request["yxjdyyid"];
+                                jbzl.yxjdyy = request["jdyy"] == null ? jbzl.yxjdyy : request["jdyy"];
                             }
                             else
                             {
-                                jbzl.hyjh = request["hyjh"] == null ? jbzl.hyjh : Convert.ToString(request["hyjh"]);
-                                jbzl.djfs = request["djfs"] == null ? jbzl.djfs : Convert.ToString(request["djfs"]);
+                                jbzl.hyjh = request["hyjh"] == null ? jbzl.hyjh : request["hyjh"];
+                                jbzl.djfs = request["djfs"] == null ? jbzl.djfs : request["djfs"];
 
                                 jbzl.jhw_bl = request["jhw_bl"] == null ? jbzl.jhw_bl : Convert.ToBoolean(request["jhw_bl"]);
-                                jbzl.yxjdyyid = request["yxjdyyid"] == null ? jbzl.yxjdyyid : Convert.ToString(request["yxjdyyid"]);
+                                jbzl.yxjdyyid = request["yxjdyyid"] == null ? jbzl.yxjdyyid : request["yxjdyyid"];
                                 dm_xtgl_dwdm dwdmModel = bDmxtgldwdm.GetModel(yhid, jbzl.yxjdyyid);
                                 jbzl.yxjdyy = dwdmModel == null ? jbzl.yxjdyy : dwdmModel.mc;
                             }
@@ -488,12 +488,12 @@ namespace AppYlfn
             model.gwyq = request["gwyq"] == null ? model.gwyq : Convert.ToBoolean(request["gwyq"]);
             model.jd = request["jd"] == null ? model.jd : Convert.ToBoolean(request["jd"]);
             model.jdrq = request["jdrq"]== null ? model.jdrq: JString.GMTToLocal(request["jdrq"]);
-            model.jdys = request["jdys"] == null ? model.jdys : Convert.ToString(request["jdys"]);
-            model.jdysid = request["jdysid"] == null ? model.jdysid : Convert.ToString(request["jdysid"]);
-            model.jdyy = request["jdyy"] == null ? model.jdyy : Convert.ToString(request["jdyy"]);
-            model.yxjdyyid = request["yxjdyyid"] == null ? model.yxjdyyid : Convert.ToString(request["yxjdyyid"]);
-            model.rsfs = request["rsfs"] == null ? model.rsfs : Convert.ToString(request["rsfs"]);
-            model.daid = request["ycfid"] == null ? model.daid : Convert.ToString(request["ycfid"]);
+            model.jdys = request["jdys"] == null ? model.jdys : request["jdys"];
+            model.jdysid = request["jdysid"] == null ? model.jdysid : request["jdysid"];
+            model.jdyy = request["jdyy"] == null ? model.jdyy : request["jdyy"];
+            model.yxjdyyid = request["yxjdyyid"] == null ? model.yxjdyyid : request["yxjdyyid"];
+            model.rsfs = request["rsfs"] == null ? model.rsfs : request["rsfs"];
+            model.daid = request["ycfid"] == null ? model.daid : request["ycfid"];
         }
 
         /// <summary>

@@ -280,16 +280,16 @@ namespace AppYlfn
 		/// <param name="model"></param>
 		private void GrxxWriteModel(sj_fybj_grxx model)
 		{
-			model.xm = (request["xm"] == null) ? (model.xm) : (Convert.ToString(request["xm"]));
-			model.sfz_lx = (request["sfz_lx"] == null) ? (model.sfz_lx) : (Convert.ToString(request["sfz_lx"]));
-			model.sfz_hm = (request["sfz_hm"] == null) ? (model.sfz_hm) : (Convert.ToString(request["sfz_hm"]));
+			model.xm = (request["xm"] == null) ? (model.xm) : (request["xm"]);
+			model.sfz_lx = (request["sfz_lx"] == null) ? (model.sfz_lx) : (request["sfz_lx"]);
+			model.sfz_hm = (request["sfz_hm"] == null) ? (model.sfz_hm) : (request["sfz_hm"]);
 			model.xb = "女";
 			model.csrq = (request["csrq"] == null) ? (model.csrq) : JString.GMTToLocal(request["csrq"]);
-			model.hjfl = (request["hjfl"] == null) ? (model.hjfl) : (Convert.ToString(request["hjfl"]));
-			model.whcd = (request["whcd"] == null) ? (model.whcd) : (Convert.ToString(request["whcd"]));
-			model.gj = (request["gj"] == null) ? (model.gj) : (Convert.ToString(request["gj"]));
-			model.mz = (request["mz"] == null) ? (model.mz) : (Convert.ToString(request["mz"]));
-			string hkdz_arrdqid = (request["hkdz_arrdqid"] == null) ? (model.hkdz_arrdqid) : (Convert.ToString(request["hkdz_arrdqid"]));
+			model.hjfl = (request["hjfl"] == null) ? (model.hjfl) : (request["hjfl"]);
+			model.whcd = (request["whcd"] == null) ? (model.whcd) : (request["whcd"]);
+			model.gj = (request["gj"] == null) ? (model.gj) : (request["gj"]);
+			model.mz = (request["mz"] == null) ? (model.mz) : (request["mz"]);
+			string hkdz_arrdqid = (request["hkdz_arrdqid"] == null) ? (model.hkdz_arrdqid) : (request["hkdz_arrdqid"]);
 			string dqid = bDmxtglxzdq.GetDqid(hkdz_arrdqid);
 			dm_xtgl_xzdq hkdzDq = bDmxtglxzdq.GetModel(Operator.yhid, dqid);
 			if (hkdzDq != null)
@@ -298,8 +298,8 @@ namespace AppYlfn
 				model.hkdz_dqid = hkdzDq.dqid;
 				model.hkdz_dqfhmc = hkdzDq.dqfhmc;
 			}
-			model.hkdz_mx = (request["hkdz_mx"] == null) ? (model.hkdz_mx) : (Convert.ToString(request["hkdz_mx"]));
-			string jtzz_arrdqid = (request["jtzz_arrdqid"] == null) ? (model.jtzz_arrdqid) : (Convert.ToString(request["jtzz_arrdqid"]));
+			model.hkdz_mx = (request["hkdz_mx"] == null) ? (model.hkdz_mx) : (request["hkdz_mx"]);
+			string jtzz_arrdqid = (request["jtzz_arrdqid"] == null) ? (model.jtzz_arrdqid) : (request["jtzz_arrdqid"]);
 			dqid = bDmxtglxzdq.GetDqid(jtzz_arrdqid);
 			dm_xtgl_xzdq jtzzDq = bDmxtglxzdq.GetModel(Operator.yhid, dqid);
 			if (jtzzDq != null)
@@ -308,7 +308,7 @@ namespace AppYlfn
 				model.jtzz_dqid = jtzzDq.dqid;
 				model.jtzz_dqfhmc = jtzzDq.dqfhmc;
 			}
-			model.jtzz_mx = (request["jtzz_mx"] == null) ? (model.jtzz_mx) : (Convert.ToString(request["jtzz_mx"]));
+			model.jtzz_mx = (request["jtzz_mx"] == null) ? (model.jtzz_mx) : (request["jtzz_mx"]);
 		}
 		/// <summary>
 		/// 丈夫个人信息拼接
@@ -316,20 +316,20 @@ namespace AppYlfn
 		/// <param name="model"></param>
 		private void GrxxArWriteModel(sj_fybj_grxx_ar model)
 		{
-			model.xm = (request["ar_xm"] == null) ? (model.xm) : (Convert.ToString(request["ar_xm"]));
-			model.sfz_lx = (request["ar_sfz_lx"] == null) ? (model.sfz_lx) : (Convert.ToString(request["ar_sfz_lx"]));
-			model.sfz_hm = (request["ar_sfz_hm"] == null) ? (model.sfz_hm) : (Convert.ToString(request["ar_sfz_hm"]));
+			model.xm = (request["ar_xm"] == null) ? (model.xm) : (request["ar_xm"]);
+			model.sfz_lx = (request["ar_sfz_lx"] == null) ? (model.sfz_lx) : (request["ar_sfz_lx"]);
+			model.sfz_hm = (request["ar_sfz_hm"] == null) ? (model.sfz_hm) : (request["ar_sfz_hm"]);
 			if (string.IsNullOrEmpty(model.sfz_lx) && !string.IsNullOrEmpty(model.sfz_hm))
 			{
 				model.sfz_lx = "居民身份证";
 			}
 			model.xb = "男";
 			model.csrq = (request["ar_csrq"] == null) ? (model.csrq) : JString.GMTToLocal(request["ar_csrq"]);
-			model.hjfl = (request["ar_hjfl"] == null) ? (model.hjfl) : (Convert.ToString(request["ar_hjfl"]));
-			model.whcd = (request["ar_whcd"] == null) ? (model.whcd) : (Convert.ToString(request["ar_whcd"]));
-			model.gj = (request["ar_gj"] == null) ? (model.gj) : (Convert.ToString(request["ar_gj"]));
-			model.mz = (request["ar_mz"] == null) ? (model.mz) : (Convert.ToString(request["ar_mz"]));
-			string hkdz_arrdqid = (request["ar_hkdz_arrdqid"] == null) ? (model.hkdz_arrdqid) : (Convert.ToString(request["ar_hkdz_arrdqid"]));
+			model.hjfl = (request["ar_hjfl"] == null) ? (model.hjfl) : (request["ar_hjfl"]);
+			model.whcd = (request["ar_whcd"] == null) ? (model.whcd) : (request["ar_whcd"]);
+			model.gj = (request["ar_gj"] == null) ? (model.gj) : (request["ar_gj"]);
+			model.mz = (request["ar_mz"] == null) ? (model.mz) : (request["ar_mz"]);
+			string hkdz_arrdqid = (request["ar_hkdz_arrdqid"] == null) ? (model.hkdz_arrdqid) : (request["ar_hkdz_arrdqid"]);
 			string dqid = bDmxtglxzdq.GetDqid(hkdz_arrdqid);
 			dm_xtgl_xzdq hkdzDq = bDmxtglxzdq.GetModel(Operator.yhid, dqid);
 			if (hkdzDq != null)
@@ -338,7 +338,7 @@ namespace AppYlfn
 				model.hkdz_dqid = hkdzDq.dqid;
 				model.hkdz_dqfhmc = hkdzDq.dqfhmc;
 			}
-			model.hkdz_mx = (request["ar_hkdz_mx"] == null) ? (model.hkdz_mx) : (Convert.ToString(request["ar_hkdz_mx"]));
+			model.hkdz_mx = (request["ar_hkdz_mx"] == null) ? (model.hkdz_mx) : (request["ar_hkdz_mx"]);
 		}
 		#endregion
 		#region 拼接sj_ylfn_jbzl
@@ -349,7 +349,7 @@ namespace AppYlfn
 		private void YlfnJbzlWriteModel(sj_ylfn_jbzl model)
 		{
 			model.dqnl = (request["dqnl"] == null) ? (model.dqnl) : Convert.ToByte(request["dqnl"]);
-			model.lxdh = (request["lxdh"] == null) ? (model.lxdh) : (Convert.ToString(request["lxdh"]));
+			model.lxdh = (request["lxdh"] == null) ? (model.lxdh) : (request["lxdh"]);
 			string dwmc = request["dwmc"];
 			if (string.IsNullOrEmpty(dwmc))
 			{
