@@ -6,7 +6,7 @@ using System.Web;
 namespace AppOpenIFS
 {
     /// <summary>
-    /// The start: Ylfn.ashx?action=Name&amp;czyid=..&amp;.. runs YlfnBusiness.Name and writes the JSON it returns.
+    /// The HTTP handler: Ylfn.ashx?action=Name&amp;czyid=..&amp;.. runs YlfnBusiness.Name and writes the JSON it returns.
     /// An sj_ylfn_jbzl argument is filled from the request's fields of the same names.
     /// </summary>
     public class YlfnHandler : IHttpHandler
