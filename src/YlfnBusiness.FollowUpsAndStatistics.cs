@@ -585,12 +585,12 @@ namespace AppYlfn
                 }
                 JObject jsonobj = new JObject();
                 string sj_sql = "exec " + DbHelper._FN + ".dbo.proc_ylfn_zx_data 'sjfx','" + EscapeSqlLiteral(_start) + "','" + EscapeSqlLiteral(_end) + "','','" + dqid + "','" + jgid + "'";
-                DataTable dt1 = DbHelper.Query(sj_sql).Tables[0];
-                dt1.Dispose();
+                DataTable dtsjfx = DbHelper.Query(sj_sql).Tables[0];
+                dtsjfx.Dispose();
                 JArray jar = new JArray();
-                if (dt1.Rows.Count != 0)
+                if (dtsjfx.Rows.Count != 0)
                 {
-                    foreach (DataRow dr in dt1.Rows)
+                    foreach (DataRow dr in dtsjfx.Rows)
                     {
                         JObject tempJO1 = new JObject();
                         tempJO1.Add("name", "建档人数");
@@ -607,14 +607,14 @@ namespace AppYlfn
                 jsonobj.Add("sjfx", jar);
 
                 sj_sql = "exec " + DbHelper._FN + ".dbo.proc_ylfn_zx_data 'nl','" + EscapeSqlLiteral(_start) + "','" + EscapeSqlLiteral(_end) + "','','" + dqid + "','" + jgid + "'";
-                DataTable dt2 = DbHelper.Query(sj_sql).Tables[0];
-                dt2.Dispose();
+                DataTable dtnl = DbHelper.Query(sj_sql).Tables[0];
+                dtnl.Dispose();
                 jar = new JArray();
-                if (dt2.Rows.Count != 0)
+                if (dtnl.Rows.Count != 0)
                 {
-                    if (!string.IsNullOrEmpty(dt2.Rows[0]["nl_15_rs"].ToString()))
+                    if (!string.IsNullOrEmpty(dtnl.Rows[0]["nl_15_rs"].ToString()))
                     {
-                        foreach (DataRow dr in dt2.Rows)
+                        foreach (DataRow dr in dtnl.Rows)
                         {
 
                             JObject tempJO1 = new JObject();
@@ -653,11 +653,11 @@ namespace AppYlfn
                 jsonobj.Add("nl", jar);
 
                 sj_sql = "exec " + DbHelper._FN + ".dbo.proc_ylfn_zx_data 'dq','" + EscapeSqlLiteral(_start) + "','" + EscapeSqlLiteral(_end) + "','','" + dqid + "','" + jgid + "'";
-                DataTable dt3 = DbHelper.Query(sj_sql).Tables[0];
+                DataTable dtdq = DbHelper.Query(sj_sql).Tables[0];
                 jar = new JArray();
-                if (dt3.Rows.Count != 0)
+                if (dtdq.Rows.Count != 0)
                 {
-                    foreach (DataRow dr in dt3.Rows)
+                    foreach (DataRow dr in dtdq.Rows)
                     {
                         JObject tempJO1 = new JObject();
                         tempJO1.Add("item", Convert.ToString(dr["dq"]));

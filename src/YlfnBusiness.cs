@@ -374,12 +374,12 @@ namespace AppYlfn
 				czyid = Operator.ryid;
 			}
 			model.glrid = czyid;
-			string ryid = request["dwid"];
-			if (string.IsNullOrEmpty(ryid))
+			string jbzlDwid = request["dwid"];
+			if (string.IsNullOrEmpty(jbzlDwid))
 			{
-				ryid = Operator.dwid;
+				jbzlDwid = Operator.dwid;
 			}
-			model.dwid = ryid;
+			model.dwid = jbzlDwid;
 		}
 
 		#endregion
